@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class HowToPlayLocalizer : MonoBehaviour
+{
+
+    public GameObject eng;
+    public GameObject th;
+
+    Dictionary<string, GameObject> langMap = new Dictionary<string, GameObject>();
+
+    /// <summary>
+    /// Keys must match LocalizationService language codes.
+    /// </summary>
+    void Awake()
+    {
+        langMap.Add("th", th);
+        langMap.Add("en", eng);
+    }
+
+    private void OnEnable()
+    {
+
+        // If the current code is neither "th" nor "en", the English content is shown.
+        bool enabled = false;
+        foreach (var item in langMap)
+        {
+            if (item.Key == LocalizationService.CurrentLanguageCode)
+            {
+                enabled = true;
+                item.Value.SetActive(true);
+            }
+            else
+            {
+                item.Value.SetActive(false);
+            }
+        }
+        if (!enabled)
+        {
+            eng.gameObject.SetActive(true);
+        }
+
+    }
+}

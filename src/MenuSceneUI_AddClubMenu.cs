@@ -1,0 +1,14 @@
+using UnityEngine;
+using UnityEngine.UI;
+using RESTHub;
+
+public class MenuSceneUI_AddClubMenu : MonoBehaviour, MenuSceneUI.IDialog
+{
+    public MenuScene menuScene;
+
+    public void ButtonClicked_Create()
+    {
+        gameObject.SetActive(false);
+        menuScene.CreateClub();
+    }
+}
