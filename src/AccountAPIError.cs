@@ -1,4 +1,3 @@
-using TORNENIX.Localization;
 
 public static class AccountAPIError {
     public static void HandleError(RESTHub.RESTError e) {

@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using TORNENIX.Localization;
 
 public static class AccountValidation {
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-using RESTHub;
+using static RESTHub;
 
 public class AccountsScene : MonoBehaviour {
     /// <summary>

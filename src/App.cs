@@ -23,6 +23,7 @@ public class App : MonoBehaviour
 			{
 				GameObject go = new GameObject("App");
 				_instance = go.AddComponent<App>();
+				go.AddComponent<Local>();
 				DontDestroyOnLoad(go);
 			}
 			return _instance;

@@ -1,4 +1,4 @@
-using GambitPayload;
+using static GambitPayload;
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using API999K;
+using static API999K;
 
 /// <summary>
 /// One seat: shows the occupant, the dealer part, or an empty marker or sit button.

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using API999K;
+using static API999K;
 
 /// <summary>
 /// Places chairs around a stadium-shaped track, rotated so the local player's slot sits at virtual

@@ -1,7 +1,5 @@
 using System;
-using Facebook.MiniJSON;
-using Firebase.Messaging;
-using RESTHub;
+using static RESTHub;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
@@ -314,7 +312,8 @@ public class ClubScene : ConfigurableScene
 			},
 			delegate (API999K.EditClubResponse editResponse) {
 				// The thumbnail is uploaded only after the edit succeeds. If the upload fails, the
-				// edit still counts as a success, but the upload result is not stored.
+				// edit still counts as a success and the edit result is stored; the upload result is
+				// not.
 				if (!string.IsNullOrEmpty(thumbnail_base64))
 				{
 					var uploadRequest = new API999K.UploadRequest
@@ -325,6 +324,7 @@ public class ClubScene : ConfigurableScene
 					API999K.UploadClub(uploadRequest, club.id,
 						delegate(RESTHub.RESTError e) {
 							LoadingUI.Hide();
+							Local.Store(editResponse);
 							success(editResponse);
 						},
 						delegate (API999K.UploadClubResponse uploadResponse) {

@@ -35,7 +35,7 @@ public partial class ClubSceneUI : MonoBehaviour
     public void Invalidate()
     {
         // A view other than these three leaves the layout as it was while sub-UIs still refresh.
-        if (clubScene.View == ClubScene.ClubView.Member)
+        if (clubScene.View == ClubScene.ClubView.NonAdmin)
         {
             dynamicLayout.Apply("nonadmin");
         }

@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Proyecto26;
-using RSG;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,3 @@
-using Proyecto26;
-using RSG;
 using UnityEngine;
 using UnityEngine.UI;
 

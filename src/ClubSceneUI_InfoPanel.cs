@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class ClubSceneUI_InfoPanel : ClubSceneUI.SubUI
+public class ClubSceneUI_InfoPanel : ClubSceneUI.SubUI, ClubSceneUI.ISubUI
 {
     public AvatarImage club_Image;
     public Text clubName_Text;
@@ -21,7 +21,7 @@ public class ClubSceneUI_InfoPanel : ClubSceneUI.SubUI
 
 
         // The layout is chosen by view; any other view keeps whatever layout was applied last.
-        if (clubScene.View == ClubScene.ClubView.PastView)
+        if (clubScene.View == ClubScene.ClubView.NonAdmin)
         {
             dynamicLayout.Apply("nonadmin");
         }

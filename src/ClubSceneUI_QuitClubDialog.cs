@@ -1,7 +1,7 @@
-using RESTHub;
+using static RESTHub;
 using UnityEngine;
 using UnityEngine.UI;
-using API999K;
+using static API999K;
 
 //-----------------------------------------------------------------------------
 // ClubSceneUI_QuitClubDialog

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine;
-using API999K;
+using static API999K;
 
 //-----------------------------------------------------------------------------
 // ClubSceneUI_RoomCreateDialog
@@ -51,7 +51,7 @@ public class ClubSceneUI_RoomCreateDialog : ClubSceneUI.SubUI, ClubSceneUI.IDial
         Array allGamePlays = Enum.GetValues(typeof(RoomGamePlay));
         foreach (RoomGamePlay gamePlay in allGamePlays) {
             // none is skipped, so the cache never has an entry for it.
-            if (gamePlay == RoomGamePlay.none)
+            if (gamePlay == RoomGamePlay.None)
                 continue; // skip none
 
             ClubSceneUI_NewRoomForm form = Instantiate(newRoomForm_Prefab, formScrollView_contentRoot.transform, false);

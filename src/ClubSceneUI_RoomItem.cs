@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using API999K;
+using static API999K;
 
 //-----------------------------------------------------------------------------
 // ClubSceneUI_RoomItem

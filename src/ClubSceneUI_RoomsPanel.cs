@@ -1,5 +1,5 @@
 using System;
-using API999K;
+using static API999K;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,7 +7,7 @@ using UnityEngine.UI;
 //-----------------------------------------------------------------------------
 // ClubSceneUI_RoomsPanel
 //-----------------------------------------------------------------------------
-public class ClubSceneUI_RoomsPanel : ClubSceneUI.SubUI {
+public class ClubSceneUI_RoomsPanel : ClubSceneUI.SubUI, ClubSceneUI.ISubUI {
     public DynamicLayout dynamicLayout;
     public ClubSceneUI_RoomItem createRoomButton;
     public ClubSceneUI_RoomItem roomTemplate;

@@ -1,5 +1,5 @@
 using System;
-using API999K;
+using static API999K;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using API999K;
+using static API999K;
 using UnityEngine;
 
 /// <summary>

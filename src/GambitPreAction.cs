@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using static API999K;
 
 /// <summary>
 /// Holds one queued move and sends it automatically when the player's turn comes.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Gambit.Game.CommonGame;
 	/// <summary>
 	/// Singleton that maps action names to audio sources; a newer instance replaces the old one and
 	/// destroys its GameObject.

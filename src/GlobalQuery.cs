@@ -24,7 +24,7 @@ public static class GlobalQuery
 		// check if member exist
 		if (onlyIfNotExist)
 		{
-			Local.State.Member exists = club.FindMember(memberid);
+			Local.State.Club.Member exists = club.FindMember(memberid);
 			if (exists != null)
 			{
 				if (error != null)

@@ -1,4 +1,4 @@
-using API999K;
+using static API999K;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Face-down card backs for other players; the local player's seat never shows them.

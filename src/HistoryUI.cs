@@ -1,4 +1,4 @@
-using API999K;
+using static API999K;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

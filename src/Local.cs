@@ -233,9 +233,8 @@ public class Local : MonoBehaviour
             return false;
         if (cache.user.clubs == null)
         {
-            // The first club is stored without raising an event. Listeners only hear about clubs
-            // added after this point.
             cache.user.clubs = new [] { club };
+            _BroadcastChange(Change.UPDATE_CLUB(club));
             return true;
         }
 

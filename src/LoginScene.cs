@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using RESTHub;
+using static RESTHub;
 
 using System;
 using System.Text;
@@ -49,7 +49,7 @@ public class LoginScene : MonoBehaviour
         LoadingUI.LocalizedShow("loginscene_loggingin", "Logging in...");
         API999K.Me(
             access_token,
-            fail: (error) =>
+            error: (error) =>
             {
                 LoadingUI.Hide();
                 App.Reset();
@@ -100,7 +100,7 @@ public class LoginScene : MonoBehaviour
 
         API999K.Login(
             loginRequest,
-            fail: (RESTError error) =>
+            error: (RESTError error) =>
             {
                 LoadingUI.Hide();
                 App.Reset();
@@ -141,7 +141,7 @@ public class LoginScene : MonoBehaviour
         LoadingUI.LocalizedShow("loginscene_signingup", "Signing up...");
         API999K.Signup(
             signupRequest,
-            fail: (RESTError error) => {
+            error: (RESTError error) => {
                 LoadingUI.Hide();
                 AccountAPIError.HandleError(error);
             },
@@ -164,7 +164,7 @@ public class LoginScene : MonoBehaviour
         LoadingUI.LocalizedShow("loginscene_signingup", "Signing up...");
         API999K.Signup(
             signupRequest,
-            fail: (RESTError error) => {
+            error: (RESTError error) => {
                 LoadingUI.Hide();
                 if (error.apiError && error.apiErrorCode == 615)
                 {
@@ -270,7 +270,7 @@ public class LoginScene : MonoBehaviour
 
         API999K.FacebookLogin(
             loginRequest,
-            fail: (error) =>
+            error: (error) =>
             {
                 LoadingUI.Hide();
                 App.Reset();

@@ -5,7 +5,7 @@ using System;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography;
 
-using RESTHub;
+using static RESTHub;
 
 public class LoginUI : MonoBehaviour
 {

@@ -1,4 +1,4 @@
-using API999K;
+using static API999K;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -170,7 +170,7 @@ public class MainMenuUI : MonoBehaviour
                 {
                     if (dialog.DialogResult == AppDialog.Result.Ok)
                     {
-                        this._controller.Quit(isUserRequest: false, isTriggeredByPlayer: true);
+                        this._controller.Quit(keepClient: false, signalLeave: true);
                         this.Hide();
                     }
                     else if (dialog.DialogResult == AppDialog.Result.Cancel)
@@ -178,12 +178,12 @@ public class MainMenuUI : MonoBehaviour
                         this.Hide();
                     }
                 },
-                buttonTexts: new string[] { QuitText, CancelText });
+                labels: new string[] { QuitText, CancelText });
         }
         else
         {
 
-            this._controller.Quit(isUserRequest: false, isTriggeredByPlayer: true);
+            this._controller.Quit(keepClient: false, signalLeave: true);
             this.Hide();
         }
     }

@@ -1,5 +1,5 @@
 using UnityEngine;
-using RESTHub;
+using static RESTHub;
 using System;
 
 public class MenuScene : ConfigurableScene

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using RESTHub;
+using static RESTHub;
 
 
 public class MenuSceneDEVUI : MonoBehaviour

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using RESTHub;
+using static RESTHub;
 
 
 public class MenuSceneUI_ClubsTab : MonoBehaviour, MenuSceneUI.ISubUI

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using RESTHub;
+using static RESTHub;
 
 public class MenuSceneUI_JoinClubDialog : MonoBehaviour, MenuSceneUI.IDialog
 {

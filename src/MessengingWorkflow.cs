@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
-using SocketIO;
-using API999K;
+using static API999K;
 
 /// <summary>
 /// Receives pushed game state, filters it until the client has synced, and sends player actions

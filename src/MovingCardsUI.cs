@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Deals up to three cards flying from the spawn point to the seat, then widens the seat's cards;

@@ -173,11 +173,9 @@ public class ClubSceneUI_NewRoomForm : MonoBehaviour
 		blindsSlider.onValueChanged.AddListener(UpdateBlindsText);
 		// buyinSlider
 		buyinSlider.minValue = 0;
-		// The buy-in slider uses the blinds length as its range, so it only reaches the first
-		// blinds.Length buy-in steps.
-		buyinSlider.maxValue = blinds.Length - 1;
+		buyinSlider.maxValue = buyIns.Length - 1;
 		buyinSlider.lowValue = 0;
-		buyinSlider.highValue = blinds.Length - 1;
+		buyinSlider.highValue = buyIns.Length - 1;
 		buyinSlider.wholeNumbers = true;
 		UpdateBuyInText(buyinSlider.lowValue, buyinSlider.highValue);
 		buyinSlider.LowHighChanged.AddListener(UpdateBuyInText);

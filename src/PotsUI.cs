@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using API999K;
+using static API999K;
 
 /// <summary>
 /// Lists the pots and times their appearance and removal.

@@ -1,4 +1,4 @@
-using API999K;
+using static API999K;
 using UnityEngine;
 using static GambitPreAction;
 
@@ -37,7 +37,7 @@ public class PreActionsUI : MonoBehaviour
     }
     void Start()
     {
-        // pokdeng fills only two slots. A slot still at PreAction.NONE is skipped by _Show.
+        // pokdeng fills only two slots. A slot still at PreAction.None is skipped by _Show.
         if (_controller.GambitClient.Info.gameplay == RoomGamePlay.ninek)
         {
             preActions[0].Set(PreAction.FC, "gameplay_action_fc");
@@ -127,7 +127,7 @@ public class PreActionsUI : MonoBehaviour
     }
     static void PreActionShowAnimation(PreActionsUI preActions, float stateTimeLapsed, float stateTimeLapsedPercent)
     {
-        if (stateTimeLapsedPercent < 0 || stateTimeLapsedPercent >= 0)
+        if (stateTimeLapsedPercent < 0 || stateTimeLapsedPercent >= 1)
         {
             preActions._Show();
         }
@@ -140,7 +140,7 @@ public class PreActionsUI : MonoBehaviour
     {
         for (int i = 0; i < preActions.Length; i++)
         {
-            if (preActions[i].PreAction == PreAction.NONE)
+            if (preActions[i].PreAction == PreAction.None)
             {
                 continue;
             }

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
-using API999K;
+using static API999K;
 
 
 /// <summary>

@@ -52,6 +52,7 @@ public class RESTHub : MonoBehaviour
 			if(retryCount < RETRY_QUOTA)
 			{
 				InvokeWWW();
+				idleTime = 0;
 				retryCount++;
 			}
 			else
@@ -101,8 +102,8 @@ public class RESTHub : MonoBehaviour
 
 		public void Update()
 		{
-			// Idle time accrues in every state, but it is only reset by progress gains while
-			// Calling.
+			// Idle time accrues in every state; it is reset by progress gains while Calling and
+			// when the request is reissued.
 			idleTime += Time.smoothDeltaTime;
 
 			if(state == State.Calling)
@@ -208,8 +209,7 @@ public class RESTHub : MonoBehaviour
 
 	public static string EndPoint { get; set; }
 	/// <summary>
-	/// Created on first use without DontDestroyOnLoad, so a scene change destroys it along with any
-	/// in-flight jobs.
+	/// Created on first use and kept across scene loads.
 	/// </summary>
 	public static RESTHub Instance
 	{
@@ -218,6 +218,7 @@ public class RESTHub : MonoBehaviour
 			if(_instance == null)
 			{
 				GameObject go = new GameObject("RESTHub");
+				DontDestroyOnLoad(go);
 				_instance = go.AddComponent<RESTHub>();
 			}
 			return _instance;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using API999K;
+using static API999K;
 
 /// <summary>
 /// Wires the table parts to controller changes and picks the table art.

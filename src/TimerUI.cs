@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using API999K;
+using static API999K;
 
 /// <summary>
 /// Fills a ring for the player whose turn it is and plays a warning sound once per turn, only for

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using API999K;
+using static API999K;
 
 /// <summary>
 /// Shows a player's summed win/loss after a pokdeng game. From the local player's seat it also

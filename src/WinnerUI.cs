@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using API999K;
+using static API999K;
 
 /// <summary>
 /// Pops in the winner badge for a player flagged as winner.
