@@ -189,7 +189,7 @@ public class DevGameSim : MonoBehaviour
     }
   }
 
-  void Destroy()
+  void OnDestroy()
   {
     DisconnectServer();
   }
@@ -267,7 +267,7 @@ public class DevGameSim : MonoBehaviour
     {
       var options = new IO.Options();
       // Transport is limited to websocket only, so the client never falls back to polling.
-      options.Timeout = 3;
+      options.Timeout = 3000;
       options.Transports = Quobject.Collections.Immutable.ImmutableList.Create<string>("websocket");
       socket = IO.Socket(serverAddress.text, options);
     }

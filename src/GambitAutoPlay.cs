@@ -32,10 +32,10 @@ public class GambitAutoPlay : MonoBehaviour
                 // frame until it is the player's turn with time left.
                 if (payload.gi != lastAutoplayed_GameIndex || payload.ri != lastAutoplayed_RoundIndex)
                 {
-                    var selfTurnLeft = 0f;
+                    var selfTurnPassed = 0f;
                     // Requires more than one second of turn left, so an action is not sent right
                     // at the deadline.
-                    if (payload.IsSelfTurn(_gambitClient.Timer, out selfTurnLeft) && selfTurnLeft > 1f)
+                    if (payload.IsSelfTurn(_gambitClient.Timer, out selfTurnPassed) && payload.self_deadline - payload.self_startline - selfTurnPassed > 1f)
                     {
                         ExecutePokdengAutoplay(payload);
                         lastAutoplayed_GameIndex = payload.gi;

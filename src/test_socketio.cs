@@ -6,13 +6,14 @@ using Quobject.SocketIoClientDotNet.Client;
 /// </summary>
 public class test_socketio : MonoBehaviour
 {
+    public string serverUrl = "http://10.1.1.169:3001/socket.io/";
     private Socket socket;
 
     void Start()
     {
       var options = new IO.Options();
       options.Transports = Quobject.Collections.Immutable.ImmutableList.Create<string>("websocket");
-      socket = IO.Socket("http://10.1.1.169:3001/socket.io/", options);
+      socket = IO.Socket(serverUrl, options);
       socket.On(Socket.EVENT_CONNECT, () =>
           {
               Debug.Log("Socket.IO connected");
@@ -32,7 +33,7 @@ public class test_socketio : MonoBehaviour
 
     }
 
-    void Destroy()
+    void OnDestroy()
     {
       if (socket != null)
       {
