@@ -78,4 +78,30 @@ public static class Host
             last = now;
         }
     }
+
+    /// <summary>Makes a call the way the game does (error and success callbacks) and runs frames until it answers; it must succeed.</summary>
+    public static T Ok<T>(Action<Action<RESTHub.RESTError>, Action<T>> call)
+    {
+        var answer = Answer(call);
+        Assert.True(answer.Item1 == null, "call failed: " + (answer.Item1 == null ? "" : answer.Item1.apiErrorCode + " " + answer.Item1.systemErrorCode + " " + answer.Item1.errorMessage));
+        return answer.Item2;
+    }
+
+    /// <summary>As Ok, but the call must fail; its error is returned.</summary>
+    public static RESTHub.RESTError Fail<T>(Action<Action<RESTHub.RESTError>, Action<T>> call, float timeoutSeconds = 10f)
+    {
+        var answer = Answer(call, timeoutSeconds);
+        Assert.NotNull(answer.Item1);
+        return answer.Item1;
+    }
+
+    static Tuple<RESTHub.RESTError, T> Answer<T>(Action<Action<RESTHub.RESTError>, Action<T>> call, float timeoutSeconds = 10f)
+    {
+        bool done = false;
+        RESTHub.RESTError error = null;
+        T response = default(T);
+        call(e => { error = e; done = true; }, r => { response = r; done = true; });
+        Until(() => done, timeoutSeconds);
+        return Tuple.Create(error, response);
+    }
 }
