@@ -2,8 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// The face-up cards at a seat: one CardUI per card the player holds and whose face is known (the
-/// own hand, or others' hands once shown). In pokdeng the own hand lies face down until its
-/// reveal ends (UnshowBack) or the game ends; a new hand or a drawn third card is held again.
+/// own hand, or others' hands once shown). In pokdeng, while the own hand waits for a manual
+/// reveal (the same test MovingCardsUI uses to start one), it lies face down until the reveal ends
+/// (UnshowBack).
 /// </summary>
 public class CardsUI : MonoBehaviour
 {
@@ -12,8 +13,10 @@ public class CardsUI : MonoBehaviour
     int[] _cards;
     int _camo;
     int _gi;
+    int _ri;
     bool _back;
     int unshownGi = -1;
+    int unshownRi = -1;
     int unshownCamo;
 
     /// <summary>
@@ -39,11 +42,11 @@ public class CardsUI : MonoBehaviour
     {
         if (_control == null) _control = GetComponentInParent<NineKVisController>();
         bool pokdeng = _control.GambitClient.Info.gameplay == API999K.RoomGamePlay.pokdeng;
-        bool revealed = payload.gi == unshownGi && player.camo == unshownCamo;
-        _back = pokdeng && payload.SelfPlayer == player && !payload.IsEnded && !revealed;
+        _back = pokdeng && payload.IsValidToReveal(_control, player, unshownGi, unshownRi, unshownCamo);
         _cards = player.cards;
         _camo = player.camo;
         _gi = payload.gi;
+        _ri = payload.ri;
         ShowCards();
     }
 
@@ -59,6 +62,7 @@ public class CardsUI : MonoBehaviour
     public void UnshowBack()
     {
         unshownGi = _gi;
+        unshownRi = _ri;
         unshownCamo = _camo;
         _back = false;
         ShowCards();

@@ -18,7 +18,6 @@ namespace UnityEngine
         public string tag { get { return go.tag; } set { go.tag = value; } }
 
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public T[] GetComponents<T>() { return go.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { go.GetComponentsInChildren(includeInactive, result); }
@@ -46,7 +45,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-        public void StopAllCoroutines() { Engine.StopCoroutines(this); }
     }
 
     public class Transform : Component, IEnumerable
@@ -88,7 +86,6 @@ namespace UnityEngine
             _parent.children.Remove(this);
             _parent.children.Insert(Math.Max(0, Math.Min(index, _parent.children.Count)), this);
         }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
         public void Translate(float x, float y, float z) { localPosition += new Vector3(x, y, z); }
         public void Rotate(float xAngle, float yAngle, float zAngle) { localRotation = Quaternion.Euler(localRotation.eulerAngles + new Vector3(xAngle, yAngle, zAngle)); }
 
@@ -104,12 +101,11 @@ namespace UnityEngine
         public Vector2 sizeDelta { get; set; }
         public Vector2 anchorMin { get; set; }
         public Vector2 anchorMax { get; set; }
-        public Vector2 pivot { get; set; }
         internal override void CopyFrom(Transform other)
         {
             base.CopyFrom(other);
             var r = (RectTransform)other;
-            anchoredPosition = r.anchoredPosition; sizeDelta = r.sizeDelta; anchorMin = r.anchorMin; anchorMax = r.anchorMax; pivot = r.pivot;
+            anchoredPosition = r.anchoredPosition; sizeDelta = r.sizeDelta; anchorMin = r.anchorMin; anchorMax = r.anchorMax;
         }
     }
 }

@@ -194,7 +194,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float smoothDeltaTime { get { return deltaTime; } }
         public static float time { get; private set; }
         public static int frameCount { get; private set; }
@@ -202,11 +201,10 @@ namespace UnityEngine
 
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
             frameCount++;
         }
-        internal static void ResetClock() { deltaTime = unscaledDeltaTime = time = 0; frameCount = 0; timeScale = 1f; }
+        internal static void ResetClock() { deltaTime = time = 0; frameCount = 0; timeScale = 1f; }
     }
 }

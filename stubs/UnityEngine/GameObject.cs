@@ -58,7 +58,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return Components.OfType<T>().FirstOrDefault(); }
         public Component GetComponent(Type type) { return Components.FirstOrDefault(type.IsInstanceOfType); }
-        public T[] GetComponents<T>() { return Components.OfType<T>().ToArray(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -117,9 +116,8 @@ namespace UnityEngine
             if (parent != null) t.SetParent(parent, false);
             foreach (var c in Components.Skip(1))
             {
-                var copy = (Component)c.ShallowCopy();
+                var copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 copy.go = clone;
-                copy.ResetLifecycle();
                 clone.Components.Add(copy);
                 map[c] = copy;
             }
@@ -127,21 +125,55 @@ namespace UnityEngine
             return clone;
         }
 
+        /// <summary>
+        /// Copies each cloned component's data as Unity does: the engine's own components whole, a
+        /// script's serialized fields (public or [SerializeField]) deeply, with references into the
+        /// cloned hierarchy pointing at the clones. Then the clone wakes.
+        /// </summary>
         internal void RemapAndWake(Dictionary<Object, Object> map)
         {
-            foreach (var pair in map)
+            foreach (var pair in map.ToList())
             {
                 if (!(pair.Value is Component copy) || copy is Transform) continue;
-                for (var type = copy.GetType(); type != typeof(Component) && type != null; type = type.BaseType)
+                for (var type = copy.GetType(); type != typeof(Component); type = type.BaseType)
                 {
+                    bool engineType = type.Assembly == typeof(Component).Assembly;
                     foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (typeof(Object).IsAssignableFrom(f.FieldType) && f.GetValue(copy) is Object o && map.TryGetValue(o, out var mapped))
-                            f.SetValue(copy, mapped);
-                    }
+                        if (engineType ? f.FieldType.Namespace != "UnityEngine.Events" && !typeof(Delegate).IsAssignableFrom(f.FieldType) : Serialized(f))
+                            f.SetValue(copy, CloneValue(f.GetValue(pair.Key), map, 0));
                 }
             }
             if (activeInHierarchy) Engine.ActivationChanged(this, true);
+        }
+
+        static bool Serialized(FieldInfo f)
+        {
+            return (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly && !typeof(Delegate).IsAssignableFrom(f.FieldType);
+        }
+
+        static object CloneValue(object value, Dictionary<Object, Object> map, int depth)
+        {
+            if (value is Object o) return map.TryGetValue(o, out var mapped) ? mapped : o;
+            if (value == null || depth >= 10 || value is string || value.GetType().IsValueType) return value;
+            var type = value.GetType();
+            if (value is Array array)
+            {
+                var copy = Array.CreateInstance(type.GetElementType(), array.Length);
+                for (int i = 0; i < array.Length; i++) copy.SetValue(CloneValue(array.GetValue(i), map, depth + 1), i);
+                return copy;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (System.Collections.IList)Activator.CreateInstance(type);
+                foreach (var item in (System.Collections.IList)value) list.Add(CloneValue(item, map, depth + 1));
+                return list;
+            }
+            if (!type.IsDefined(typeof(SerializableAttribute), false)) return value;
+            var clone = Activator.CreateInstance(type, true);
+            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (Serialized(f)) f.SetValue(clone, CloneValue(f.GetValue(value), map, depth + 1));
+            return clone;
         }
     }
 }

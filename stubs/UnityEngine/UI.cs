@@ -15,7 +15,6 @@ namespace UnityEngine.Events
     {
         event UnityAction<T0> listeners;
         public void AddListener(UnityAction<T0> call) { listeners += call; }
-        public void RemoveListener(UnityAction<T0> call) { listeners -= call; }
         public void Invoke(T0 arg0) { listeners?.Invoke(arg0); }
     }
 
@@ -23,7 +22,6 @@ namespace UnityEngine.Events
     {
         event UnityAction<T0, T1> listeners;
         public void AddListener(UnityAction<T0, T1> call) { listeners += call; }
-        public void RemoveListener(UnityAction<T0, T1> call) { listeners -= call; }
         public void Invoke(T0 arg0, T1 arg1) { listeners?.Invoke(arg0, arg1); }
     }
 }
@@ -84,7 +82,6 @@ namespace UnityEngine.UI
     public class Toggle : Selectable
     {
         bool _isOn;
-        ToggleGroup _group;
 
         public bool isOn
         {
@@ -93,27 +90,18 @@ namespace UnityEngine.UI
             {
                 if (_isOn == value) return;
                 _isOn = value;
-                if (value && _group != null) foreach (var other in _group.toggles.Where(t => t != this).ToList()) other.isOn = false;
+                if (value && group != null) foreach (var other in group.Toggles().Where(t => t != this)) other.isOn = false;
             }
         }
-        public ToggleGroup group
-        {
-            get { return _group; }
-            set
-            {
-                _group?.toggles.Remove(this);
-                _group = value;
-                _group?.toggles.Add(this);
-            }
-        }
+        public ToggleGroup group { get; set; }
     }
 
     public class ToggleGroup : UIBehaviour
     {
-        internal readonly List<Toggle> toggles = new List<Toggle>();
-        public bool AnyTogglesOn() { return toggles.Any(t => t.isOn); }
-        public IEnumerable<Toggle> ActiveToggles() { return toggles.Where(t => t.isOn).ToList(); }
-        public void SetAllTogglesOff() { foreach (var t in toggles) t.isOn = false; }
+        internal List<Toggle> Toggles() { return FindObjectsOfType<Toggle>().Where(t => t.group == this).ToList(); }
+        public bool AnyTogglesOn() { return Toggles().Any(t => t.isOn); }
+        public IEnumerable<Toggle> ActiveToggles() { return Toggles().Where(t => t.isOn).ToList(); }
+        public void SetAllTogglesOff() { foreach (var t in Toggles()) t.isOn = false; }
     }
 
     public class Slider : Selectable
