@@ -436,7 +436,7 @@ route('POST', '/clubs/:id/tables', true, ({ u, params, body }) => {
   if (s.gameplay !== 'ninek' && s.gameplay !== 'pokdeng') throw E.bad('gameplay must be ninek or pokdeng');
   const limit = Number(s.players_limit), duration = Number(s.duration);
   if (!Number.isInteger(limit) || limit < 2 || limit > 9) throw E.bad('players_limit must be 2..9');
-  if (!Number.isInteger(duration) || duration <= 0) throw E.bad('duration must be a positive number of seconds');
+  if (!Number.isInteger(duration) || duration < 0) throw E.bad('duration must be a whole number of seconds');
   const t = { tableid: rid('t'), club_id: c.id, settings: s, duration, starttime: 0, archived: false };
   db.tables.set(t.tableid, t);
   return reply(u, { club_id: c.id, table: tableView(t) });
