@@ -87,6 +87,23 @@ public partial class RestTests
         return agent;
     }
 
+    /// <summary>A menu scene as its scene wires it, the club-create gate set by the remote config.</summary>
+    static MenuScene Menu(string clubCreateDisableVersion)
+    {
+        string settings = System.IO.Path.GetTempFileName();
+        System.IO.File.WriteAllText(settings, "{\"club-create-disable-android-version\":\"" + clubCreateDisableVersion + "\"}");
+        Environment.SetEnvironmentVariable(RemoteSettings.FileSetting, settings);
+        RemoteSettings.ForceUpdate();
+        var go = new GameObject("MenuScene");
+        go.SetActive(false);
+        var menu = go.AddComponent<MenuScene>();
+        menu.backer = go.AddComponent<Backer>();
+        menu.menuSceneUI = go.AddComponent<MenuSceneUI>();
+        menu.menuSceneUI.appVersion_Text = go.AddComponent<UnityEngine.UI.Text>();
+        go.SetActive(true);
+        return menu;
+    }
+
     static Club Cached(string clubid) { return Local.Cache.FindClub(clubid); }
 
     static AppDialog[] Dialogs()
@@ -179,7 +196,11 @@ public partial class RestTests
         Start();
         var me = SignIn(NewUser());
 
-        Inactive<MenuScene>().CreateClub();
+        // The remote config gates club creation by app version (the app is 1.0.0).
+        Menu("1.0.1").CreateClub();
+        Assert.Contains("coming soon", Dialogs().Single().caption_Text.text);
+        AppDialog.ForceCloseAll();
+        Menu("1.0.0").CreateClub();
         SwitchedTo("ClubScene");
         var club = Assert.Single(Local.Cache.user.clubs);
         Assert.Equal(me.id, club.owner_id);
