@@ -86,6 +86,7 @@ module.exports = function tableServer(io, db, hooks) {
     for (const p of g.seats) if (p) Object.assign(p, { play: false, act: '', win: false, wl: 0, seen: false, cards: [], bet: 0, folded: false, allin: false, ch_p: p.ch });
     for (const p of players) { p.play = true; p.cards = [deck.pop(), deck.pop()]; }
     g.cont = [deck.pop(), deck.pop()];
+    g.deck = deck;
     g.pending = new Set(players.map((p) => p.slot));
     // ninek: lowest seat first; pokdeng: the dealer acts last
     const dealer = dealerOf(g);
@@ -132,8 +133,11 @@ module.exports = function tableServer(io, db, hooks) {
     if (name === 'fold') p.folded = true;
     else if (name === 'check') { if (need > 0) fail(400, 'cannot check; call ' + need); }
     else if (name === 'call') {
-      if (need <= 0) fail(400, 'nothing to call');
-      put(Math.min(need, p.ch));
+      // pokdeng: call draws the third card (and matches a bet if there is one)
+      const draw = g.gp === 'pokdeng' && p.cards.length < 3;
+      if (need <= 0 && !draw) fail(400, 'nothing to call');
+      if (draw) p.cards.push(g.deck.pop());
+      if (need > 0) put(Math.min(need, p.ch));
       if (prm.seen === 1) p.seen = true;
     } else if (name === 'allin') { put(p.ch); raised = p.bet > g.cb; }
     else {
@@ -246,7 +250,7 @@ module.exports = function tableServer(io, db, hooks) {
       const need = g.cb - p.bet;
       a.push(action('fold'));
       if (need <= 0) a.push(action('check'));
-      else a.push(action('call', g.gp === 'pokdeng' ? [['seen', 'integer']] : [], { amount: Math.min(need, p.ch) }));
+      if (need > 0 || (g.gp === 'pokdeng' && p.cards.length < 3)) a.push(action('call', g.gp === 'pokdeng' ? [['seen', 'integer']] : [], { amount: Math.min(Math.max(need, 0), p.ch) }));
       if (p.ch > need) {
         if (g.cb === 0) a.push(action('bet', [['amount', 'integer']], { amount: Math.min(g.bb, p.ch), amount_max: p.ch }));
         else a.push(action('raise', [['amount', 'integer']], { amount: Math.min(need + g.bb, p.ch), amount_max: p.ch }));
@@ -320,6 +324,8 @@ module.exports = function tableServer(io, db, hooks) {
     if (!g) return;
     const known = visitors(g).includes(sess.userid) || seatOf(g, sess.userid);
     g.sockets.add(socket);
+    // one connection per table key: a newer one (the same player connecting again) drops the older
+    for (const s of g.sockets) if (s !== socket && s.data.key === socket.data.key) s.disconnect(true);
     if (!known) { g.v++; pushOthers(g, socket, 'enter'); }
   }
   const paramsOf = (list, intField) => {
