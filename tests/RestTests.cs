@@ -363,25 +363,44 @@ public partial class RestTests
     }
 
     [Fact]
-    public void TradeRecordsPageThroughLastEvaluatedKey()
+    public void TradeRecordsPageTenAtATimeIntoTheListUntilTheLastKeyIsEmpty()
     {
         Start();
         var owner = NewUser();
         var club = NewClub(owner);
         var member = NewMember(club, owner);
-        foreach (int chip in new[] { 1, 2, 3 })
+        for (int chip = 1; chip <= 11; chip++)
             Host.Ok<API999K.TransferChipResponse>((e, s) => API999K.TransferChip(new API999K.TransferChipRequest { member_id = member.id, chip = chip }, club.id, owner.access_token, e, s));
         SignIn(owner);
-        var scene = ClubScene(club.id);
 
-        var first = Host.Ok<API999K.GetTradeRecordsResponse>((e, s) => scene.GetTradeRecords(null, 2, s, e)).transfer_log;
-        Assert.Equal(new double[] { 3, 2 }, first.items.Select(i => i.received_chip));
-        Assert.False(string.IsNullOrEmpty(first.lastEvaluatedKey.id));
-        var second = Host.Ok<API999K.GetTradeRecordsResponse>((e, s) => scene.GetTradeRecords(first.lastEvaluatedKey, 2, s, e)).transfer_log;
-        Assert.Equal(new double[] { 1 }, second.items.Select(i => i.received_chip));
-        Assert.True(string.IsNullOrEmpty(second.lastEvaluatedKey.id));
-        Assert.StartsWith("transfer", second.items[0].eventname);
-        Assert.True(DateTime.TryParse(second.items[0].created, out _));
+        // The counter dialog's list: rows made by the queue, a loading marker and a "see more" row.
+        var content = (RectTransform)new GameObject("content").transform;
+        var loading = new GameObject("loading");
+        var seeMore = new GameObject("seeMore");
+        loading.transform.SetParent(content);
+        seeMore.transform.SetParent(content);
+        var shown = new System.Collections.Generic.List<double>();
+        var queue = new LoadingQueue(content, null, (ref API999K.GetTradeRecordsResponse.TradeRecord record) =>
+        {
+            shown.Add(record.received_chip);
+            var row = new GameObject("row");
+            row.transform.SetParent(content);
+            return row.AddComponent<ClubSceneUI_MemberItem>();
+        });
+        var log = new ClubScene_TransactionLogHelper(ClubScene(club.id), loading, seeMore, queue);
+
+        log.TryLoadTradeRecords();
+        Assert.True(loading.activeSelf);
+        Host.Until(() => { queue.Process(); return shown.Count == 10; });
+        Assert.Equal(Enumerable.Range(2, 10).Reverse().Select(c => (double)c), shown);
+        Assert.False(loading.activeSelf);
+        Assert.True(seeMore.activeSelf);
+        Assert.Same(seeMore.transform, content.GetChild(content.childCount - 1));
+
+        log.TrySeeMore();
+        Host.Until(() => { queue.Process(); return shown.Count == 11; });
+        Assert.Equal(1, shown[10]);
+        Assert.False(seeMore.activeSelf);
     }
 
     // ---- members and agents
