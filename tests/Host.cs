@@ -27,6 +27,18 @@ public static class Host
         RESTHub.EndPoint = endpoint;
     }
 
+    static readonly string remoteSettingsFile = Path.Combine(Path.GetTempPath(), "remote-settings-" + Guid.NewGuid().ToString("N") + ".json");
+
+    /// <summary>
+    /// Puts these settings (a JSON object) on the remote config stand-in's server side; the game
+    /// reads them at its next RemoteSettings.ForceUpdate.
+    /// </summary>
+    public static void ServeRemoteSettings(string json)
+    {
+        File.WriteAllText(remoteSettingsFile, json);
+        Environment.SetEnvironmentVariable(RemoteSettings.FileSetting, remoteSettingsFile);
+    }
+
     /// <summary>The overlays BaseScene wires in the game's scenes: loading, notification and the AppDialog prefab.</summary>
     public static void Overlays()
     {

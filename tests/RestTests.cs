@@ -90,9 +90,7 @@ public partial class RestTests
     /// <summary>A menu scene as its scene wires it, the club-create gate set by the remote config.</summary>
     static MenuScene Menu(string clubCreateDisableVersion)
     {
-        string settings = System.IO.Path.GetTempFileName();
-        System.IO.File.WriteAllText(settings, "{\"club-create-disable-android-version\":\"" + clubCreateDisableVersion + "\"}");
-        Environment.SetEnvironmentVariable(RemoteSettings.FileSetting, settings);
+        Host.ServeRemoteSettings("{\"club-create-disable-android-version\":\"" + clubCreateDisableVersion + "\"}");
         RemoteSettings.ForceUpdate();
         var go = new GameObject("MenuScene");
         go.SetActive(false);

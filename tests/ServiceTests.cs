@@ -21,7 +21,6 @@ using Xunit;
 public class ServiceTests : IDisposable
 {
     readonly Backend backend;
-    readonly string settingsFile = Path.Combine(Path.GetTempPath(), "remote-settings-" + Guid.NewGuid().ToString("N") + ".json");
     bool settingsUsed;
 
     public ServiceTests(Backend backend) { this.backend = backend; }
@@ -30,10 +29,8 @@ public class ServiceTests : IDisposable
     {
         if (!settingsUsed) return;
         // RemoteSettings keeps the values it read; leave none behind for other tests.
-        File.WriteAllText(settingsFile, "{}");
+        Host.ServeRemoteSettings("{}");
         RemoteSettings.ForceUpdate();
-        Environment.SetEnvironmentVariable(RemoteSettings.FileSetting, null);
-        File.Delete(settingsFile);
     }
 
     [Fact]
@@ -100,7 +97,7 @@ public class ServiceTests : IDisposable
         Host.Frames(10, 0.25f);
         Assert.Equal("LaunchScene", SceneSwitcher.CurrentScene);
         Assert.True(ui.retry_Button.activeSelf);
-        File.WriteAllText(settingsFile, "{\"maintenance-on\":false}");
+        Host.ServeRemoteSettings("{\"maintenance-on\":false}");
         ui.Retry();
         Host.Frames(6, 0.25f);
         Assert.Empty(Dialogs());
@@ -300,8 +297,7 @@ public class ServiceTests : IDisposable
     LaunchSceneUI Launch(string settings)
     {
         settingsUsed = true;
-        File.WriteAllText(settingsFile, settings);
-        Environment.SetEnvironmentVariable(RemoteSettings.FileSetting, settingsFile);
+        Host.ServeRemoteSettings(settings);
         Host.StartApp();
         Host.Overlays();
         SceneSwitcher.Add<LaunchScene>();
