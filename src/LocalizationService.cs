@@ -115,27 +115,24 @@ public static class LocalizationService
     /// </summary>
     private static Dictionary<string, string> Texts(string code)
     {
-        lock (texts)
+        Dictionary<string, string> table;
+        if (!texts.TryGetValue(code, out table))
         {
-            Dictionary<string, string> table;
-            if (!texts.TryGetValue(code, out table))
+            table = new Dictionary<string, string>();
+            string path = Path.Combine(AppContext.BaseDirectory, "Localization", code + ".json");
+            try
             {
-                table = new Dictionary<string, string>();
-                string path = Path.Combine(AppContext.BaseDirectory, "Localization", code + ".json");
-                try
-                {
-                    if (File.Exists(path))
-                        table = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)) ?? table;
-                    else
-                        Debug.LogWarning("No localization file for language " + code + ": " + path);
-                }
-                catch (Exception e)
-                {
-                    Debug.LogError("Cannot read localization file " + path + ": " + e.Message);
-                }
-                texts[code] = table;
+                if (File.Exists(path))
+                    table = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)) ?? table;
+                else
+                    Debug.LogWarning("No localization file for language " + code + ": " + path);
             }
-            return table;
+            catch (Exception e)
+            {
+                Debug.LogError("Cannot read localization file " + path + ": " + e.Message);
+            }
+            texts[code] = table;
         }
+        return table;
     }
 }

@@ -43,14 +43,15 @@ public class NineKPayload : GambitPayload
     }
 
     /// <summary>
-    /// The slot of the self player's seat, or null while standing or only watching.
+    /// The slot of the self player's seat, else the seat just chosen locally (localChanges.sitSlot)
+    /// until the server answers, else null while standing or only watching.
     /// </summary>
     public override int? SelfSittingSlot
     {
         get
         {
             var seat = gs == null ? null : NineKGameState.Find(gs.comp, SelfPlayerID);
-            return seat != null ? seat.slot : (int?)null;
+            return seat != null ? seat.slot : localChanges.sitSlot;
         }
     }
 
@@ -215,7 +216,7 @@ public class NineKPayload : GambitPayload
         /// <summary>
         /// The existing entry with this id, or null; an empty id never matches.
         /// </summary>
-        internal static NineKPlayer Find(NineKPlayer[] players, string playerId)
+        public static NineKPlayer Find(NineKPlayer[] players, string playerId)
         {
             if (players == null || string.IsNullOrEmpty(playerId))
                 return null;
@@ -249,14 +250,12 @@ public class NineKPayload : GambitPayload
         public float wl; //win/loss of this hand
         public string ec; //base64 ciphertext of the own cards
         public string iv; //base64 IV of ec
+        public int[] c; //cards shown in the clear once the hand is settled, only on others' entries
         public HandHistory h = new HandHistory(); //last hand
         public HandHistory[] hs; //history page, only in "gethistories" replies
 
-        /// <summary>
-        /// Decrypted card indexes; null until InjectDecryptionKey succeeds.
-        /// </summary>
-        [NonSerialized] public int[] cards;
-        [NonSerialized] internal string gameplay;
+        [NonSerialized] int[] decrypted;
+        [NonSerialized] public string gameplay;
 
         public int ch_int { get { return ch; } }
         public int ch_p_int { get { return ch_p; } }
@@ -266,6 +265,10 @@ public class NineKPayload : GambitPayload
         public bool is_playing_and_not_folded { get { return play && !is_folded; } }
         public bool is_not_playing_or_folded { get { return !play || is_folded; } }
 
+        /// <summary>
+        /// Own cards once InjectDecryptionKey succeeds, another player's once shown (c); else null.
+        /// </summary>
+        public int[] cards { get { return decrypted ?? (c != null && c.Length > 0 ? c : null); } }
         public int[] Cards { get { return cards; } }
         public int StartLine { get { return sl; } }
         public int DeadLine { get { return dl; } }
@@ -321,25 +324,28 @@ public class NineKPayload : GambitPayload
         }
 
         /// <summary>
-        /// Chips that went between the two players this hand, seen from this one: positive when
-        /// this player won and the other lost, negative the other way round, otherwise 0.
+        /// Chips that went between the two players this hand, seen from this one. Each player
+        /// settles with the dealer alone, so its wl is what it won (positive) or lost (negative)
+        /// against the dealer; two players, or two dealers, exchanged nothing and give 0.
         /// </summary>
         public float GetWinLossRelation(NineKPlayer other)
         {
-            if (wl > 0 && other.wl < 0)
-                return Math.Min(wl, -other.wl);
-            if (wl < 0 && other.wl > 0)
-                return -Math.Min(-wl, other.wl);
+            if (type == "dealer" && other.type != "dealer")
+                return -other.wl;
+            if (type != "dealer" && other.type == "dealer")
+                return wl;
             return 0;
         }
 
         /// <summary>
-        /// Decrypts ec with iv into cards, one byte per card and camo cards. With no ciphertext or
-        /// key, or a failed decryption (also a wrong key, seen as a byte that is no card index),
-        /// cards is left as it was.
+        /// Decrypts ec with iv into cards, one byte per card and camo cards. Own cards come from
+        /// here only, so shown cards (c) are dropped. With no ciphertext or key, or a failed
+        /// decryption (also a wrong key, seen as a byte that is no card index), cards is left as it
+        /// was.
         /// </summary>
         public void InjectDecryptionKey(byte[] decryptionKey)
         {
+            c = null;
             if (decryptionKey == null || string.IsNullOrEmpty(ec) || string.IsNullOrEmpty(iv))
                 return;
 
@@ -362,7 +368,7 @@ public class NineKPayload : GambitPayload
                     return;
                 decrypted[i] = plain[i];
             }
-            cards = decrypted;
+            this.decrypted = decrypted;
         }
     }
 

@@ -474,10 +474,11 @@ public partial class RestTests
         var owner = NewUser();
         var club = NewClub(owner);
         var open = Host.Ok<API999K.CreateClubTableResponse>((e, s) => API999K.CreateClubTable(new API999K.CreateClubTableRequest { settings = Room(1800) }, club.id, owner.access_token, e, s)).table;
-        Host.Ok<API999K.CreateClubTableResponse>((e, s) => API999K.CreateClubTable(new API999K.CreateClubTableRequest { settings = Room(0) }, club.id, owner.access_token, e, s));
+        Host.Ok<API999K.CreateClubTableResponse>((e, s) => API999K.CreateClubTable(new API999K.CreateClubTableRequest { settings = Room(1800) }, club.id, owner.access_token, e, s));
         SignIn(owner);
 
-        var r = Host.Ok<API999K.GetClubTablesResponse>((e, s) => GlobalQuery.QueryClubTables(club.id, true, e, s));
+        // The second table comes back as started half an hour ago: no time left.
+        var r = Host.Ok<API999K.GetClubTablesResponse>((e, s) => GlobalQuery.QueryClubTables(club.id, true, e, x => { x.tables[1].starttime = Epoch.Current() - 1800; s(x); }));
         Assert.Equal(2, r.tables.Length);
         var table = Assert.Single(Cached(club.id).tables);
         Assert.Equal(open.tableid, table.tableid);

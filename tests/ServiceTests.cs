@@ -91,9 +91,13 @@ public class ServiceTests : IDisposable
         Assert.False(ui.loading_Text.gameObject.activeSelf);
         Assert.False(ui.retry_Button.activeSelf);
 
-        // Maintenance: blocked with retry; once it is over, Retry launches.
-        ui = Launch("{\"maintenance-on\":true}");
-        Assert.StartsWith("Our server is undergoing scheduled maintenance.", CloseDialog());
+        // Maintenance: blocked with retry, the end time shown; once it is over, Retry launches.
+        int end = Epoch.Current() + 90 * 60;
+        DateTime back = Epoch.ConvertFromUnixTimestamp(end).ToLocalTime();
+        ui = Launch("{\"maintenance-on\":true,\"maintenance-end\":" + end + "}");
+        string text = CloseDialog();
+        Assert.StartsWith("Our server is undergoing scheduled maintenance.", text);
+        Assert.EndsWith(" We will be back online at about " + back.ToShortDateString() + " " + back.ToShortTimeString() + ".", text);
         Host.Frames(10, 0.25f);
         Assert.Equal("LaunchScene", SceneSwitcher.CurrentScene);
         Assert.True(ui.retry_Button.activeSelf);

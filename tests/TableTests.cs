@@ -118,7 +118,52 @@ public class TableTests
             other.Emit("fold");
             Host.Until(() => current().IsEnded);
             Assert.Equal(own, current().SelfPlayer.h.p.c);
+            Assert.Null(current().gs.comp[1].cards); // a folded hand is not shown
         }
+    }
+
+    [Fact]
+    public void ScreensSeeALocallyChosenSeatOthersCardsAtTheEndAndDealerOnlyRelations()
+    {
+        var club = SignedInWithClub();
+        var table = NewTable(club, "ninek");
+        using (var other = Join(club, table))
+        {
+            var client = Enter(club, table);
+            Func<NineKPayload> current = () => (NineKPayload)client.MessengingDevice.ServerPayload;
+            other.Emit("sit", "slot", 1);
+            Host.Until(() => current().gs.IsCompetitor(other.Id));
+
+            // SitSlotUI: the seat chosen locally counts as the self seat before the server answers.
+            var standing = current();
+            Assert.Null(standing.SelfSittingSlot);
+            client.MessengingDevice.EmitAction("sit", 0, "slot", null, string.Empty);
+            standing.localChanges.sitSlot = 0;
+            Assert.Equal(0, standing.SelfSittingSlot);
+            Host.Until(() => current().gs.IsCompetitor(Local.Cache.user.id));
+
+            // The other calls my bet: once the hand is settled each side has the other's cards.
+            client.MessengingDevice.EmitAction("starttable");
+            Host.Until(() => current().gs.IsGameStart);
+            int amount;
+            Assert.True(current().SelfPlayer.FindActionHint("bet", "amount", out amount));
+            client.MessengingDevice.EmitAction("bet", amount, "amount");
+            Host.Until(() => current().en == "bet");
+            var seenByOther = JsonUtility.FromJson<NineKPayload>(other.Emit("call").ToString());
+            Host.Until(() => current().IsEnded);
+            Assert.Equal(current().SelfPlayer.h.comp.Single().c, current().gs.comp[1].cards);
+            Assert.Equal(current().SelfPlayer.cards, seenByOther.gs.comp[0].cards);
+        }
+
+        // Pokdeng: each player settles with the dealer alone.
+        var comp = JsonUtility.FromJson<NineKPayload>("{\"gs\":{\"gp\":\"pokdeng\",\"comp\":["
+            + "{\"id\":\"d\",\"slot\":0,\"type\":\"dealer\",\"wl\":-10},"
+            + "{\"id\":\"a\",\"slot\":1,\"type\":\"player\",\"wl\":30},"
+            + "{\"id\":\"b\",\"slot\":2,\"type\":\"player\",\"wl\":-20}]}}").gs.comp;
+        Assert.Equal(-30f, comp[0].GetWinLossRelation(comp[1]));
+        Assert.Equal(30f, comp[1].GetWinLossRelation(comp[0]));
+        Assert.Equal(-20f, comp[2].GetWinLossRelation(comp[0]));
+        Assert.Equal(0f, comp[1].GetWinLossRelation(comp[2]));
     }
 
     [Fact]

@@ -1,6 +1,6 @@
 // Stand-in for the Facebook SDK (Facebook.Unity, Facebook's sign-in service), which cannot be
 // reached here: Init succeeds, but nobody is ever signed in - every login ends cancelled, with no
-// access token - and a Graph API call answers with an error.
+// access token - and a Graph API call answers with no data.
 using System.Collections.Generic;
 
 namespace Facebook.Unity
@@ -26,12 +26,12 @@ namespace Facebook.Unity
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
-            callback?.Invoke(new Result { Cancelled = true });
+            callback?.Invoke(new Result());
         }
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
-            callback?.Invoke(new Result { Error = "Facebook is not reachable" });
+            callback?.Invoke(new Result());
         }
     }
 
@@ -43,25 +43,15 @@ namespace Facebook.Unity
 
     public interface IResult
     {
-        string Error { get; }
-        bool Cancelled { get; }
-        string RawResult { get; }
         IDictionary<string, object> ResultDictionary { get; }
     }
 
-    public interface ILoginResult : IResult
-    {
-        AccessToken AccessToken { get; }
-    }
+    public interface ILoginResult : IResult { }
 
     public interface IGraphResult : IResult { }
 
     sealed class Result : ILoginResult, IGraphResult
     {
-        public string Error { get; set; }
-        public bool Cancelled { get; set; }
-        public string RawResult { get; set; } = "";
         public IDictionary<string, object> ResultDictionary { get; } = new Dictionary<string, object>();
-        public AccessToken AccessToken { get { return null; } }
     }
 }

@@ -72,7 +72,6 @@ namespace UnityEngine.Purchasing
     {
         public decimal localizedPrice { get { return 0.01m; } }
         public string isoCurrencyCode { get { return "USD"; } }
-        public string localizedPriceString { get { return "$0.01"; } }
     }
 
     public sealed class Product
@@ -83,7 +82,6 @@ namespace UnityEngine.Purchasing
         public bool availableToPurchase { get { return true; } }
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
-        public bool hasReceipt { get { return receipt != null; } }
     }
 
     public sealed class ProductCollection

@@ -47,7 +47,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
         Transform _parent;
@@ -65,7 +65,6 @@ namespace UnityEngine
         public Transform parent { get { return _parent; } set { SetParent(value, true); } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
-        public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
         public void SetParent(Transform parent) { SetParent(parent, true); }
         public void SetParent(Transform newParent, bool worldPositionStays)

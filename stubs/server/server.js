@@ -62,8 +62,8 @@ function newUser(f) {
   const u = {
     id: rid('u'), alt_id: alt, email: String(f.email || '').trim(), password: String(f.password || ''),
     display_name: String(f.display_name || '').trim() || 'Player_' + alt, access_token: token(),
-    facebook_id: f.facebook_id || '', avatar_source: '', avatar_custom_id: '', avatar_timestamp: '',
-    diamond: START_DIAMOND, gold: 0, vip_until: 0, parent_id: f.parent_id || '',
+    facebook_id: '', avatar_source: '', avatar_custom_id: '', avatar_timestamp: '',
+    diamond: START_DIAMOND, gold: 0, parent_id: f.parent_id || '',
   };
   db.users.set(u.id, u); db.tokens.set(u.access_token, u);
   return u;
@@ -179,15 +179,8 @@ route('POST', '/auth/login', false, ({ body }) => {
   if (!u || !body.password || u.password !== String(body.password)) throw E.login();
   return reply(u);
 });
-// #2 facebook login (the token is taken as the identity; nothing is verified)
-route('POST', '/auth/facebooklogin', false, ({ body }) => {
-  if (!body.facebook_token) throw E.bad('facebook_token required');
-  const fbid = 'fb' + crypto.createHash('sha256').update(String(body.facebook_token)).digest('hex').slice(0, 15);
-  let u = [...db.users.values()].find((x) => x.facebook_id === fbid) || findByEmail(body.email);
-  if (!u) u = newUser({ email: body.email, display_name: body.display_name, facebook_id: fbid });
-  if (!u.facebook_id) u.facebook_id = fbid;
-  return reply(u);
-});
+// #2 facebook login: nothing here can check a Facebook token, so every call is refused
+route('POST', '/auth/facebooklogin', false, () => { throw E.denied('facebook tokens cannot be checked here'); });
 // #3 signup
 route('POST', '/auth/signup', false, ({ body }) => {
   if (!String(body.email || '').trim() || !body.password) throw E.bad('email and password required');
@@ -436,7 +429,7 @@ route('POST', '/clubs/:id/tables', true, ({ u, params, body }) => {
   if (s.gameplay !== 'ninek' && s.gameplay !== 'pokdeng') throw E.bad('gameplay must be ninek or pokdeng');
   const limit = Number(s.players_limit), duration = Number(s.duration);
   if (!Number.isInteger(limit) || limit < 2 || limit > 9) throw E.bad('players_limit must be 2..9');
-  if (!Number.isInteger(duration) || duration < 0) throw E.bad('duration must be a whole number of seconds');
+  if (!Number.isInteger(duration) || duration <= 0) throw E.bad('duration must be a positive whole number of seconds');
   const t = { tableid: rid('t'), club_id: c.id, settings: s, duration, starttime: 0, archived: false };
   db.tables.set(t.tableid, t);
   return reply(u, { club_id: c.id, table: tableView(t) });
@@ -467,7 +460,6 @@ route('POST', '/shops/:strategy', true, ({ u, params, body }) => {
       if (u.diamond < cost) throw E.short('not enough diamonds');
       u.diamond -= cost;
       if (p.strategy === 'diamond_to_gold') u.gold += p.offer.gold || 0;
-      else u.vip_until = Math.max(u.vip_until, now()) + 30 * 86400;
       break;
     case 'diamond_to_club_chip': {
       const c = getClub(body.club_id); adminOf(c, u);
@@ -478,9 +470,11 @@ route('POST', '/shops/:strategy', true, ({ u, params, body }) => {
       break;
     }
     case 'iap_to_diamond': {
-      if (!body.iap_receipt) throw E.bad('iap_receipt required');
-      let id = String(body.iap_receipt);
-      try { const r = JSON.parse(id); if (r && r.TransactionID) id = String(r.TransactionID); } catch (e) { /* raw receipt */ }
+      // only a receipt in the billing stand-in's form: {"Store":…,"TransactionID":…}
+      let r = null;
+      try { r = JSON.parse(String(body.iap_receipt)); } catch (e) { /* not a receipt */ }
+      if (!r || !r.Store || !r.TransactionID) throw E.bad('iap_receipt must be a store receipt');
+      const id = String(r.TransactionID);
       if (db.receipts.has(id)) throw E.bad('receipt already used');
       db.receipts.add(id); u.diamond += p.offer.diamond || 0;
       break;

@@ -276,7 +276,10 @@ module.exports = function tableServer(io, db, hooks) {
       camo: p.cards.length, bets: p.play ? [0, p.bet] : [], ch: p.ch, ch_p: p.ch_p, sl: p.sl, dl: p.dl, quit: p.quit,
       seen: p.seen, win: p.win, tp: { amo: p.tp }, insf: p.ch < g.bb, play: p.play, wl: p.wl,
     };
-    return p.id === uid ? ownExtras(g, v, p, uid, key, withHs) : v;
+    if (p.id === uid) return ownExtras(g, v, p, uid, key, withHs);
+    // once the hand is settled, the cards of those still in it are shown to the others in the clear
+    if (!g.running && p.play && !p.folded) v.c = p.cards;
+    return v;
   }
   function visitorView(g, id, uid, key, withHs) {
     const v = {
