@@ -92,8 +92,12 @@ public class MessengingDeviceConnection
         // None marks no pending change, so None itself can never be applied as a status.
         if (_connectionStatusTarget != MessengingDevice.Connection.None)
         {
-            ConnectionStatus = _connectionStatusTarget;
+            MessengingDevice.Connection target = _connectionStatusTarget;
             _connectionStatusTarget = MessengingDevice.Connection.None;
+            if (target == MessengingDevice.Connection.NotConnected)
+                _Disconnect();
+            else
+                ConnectionStatus = target;
         }
 
         // The >= 0 guard makes each countdown fire once; a new status change rearms it.
@@ -152,20 +156,19 @@ public class MessengingDeviceConnection
         Socket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_CONNECT_ERROR, () =>
         {
             Debug.Log("Socket.IO EVENT_CONNECT_ERROR");
-            // Error and disconnect callbacks set the status directly from the socket thread,
-            // unlike connect, which goes through the target.
-            _Disconnect();
+            // Error and disconnect callbacks also only write the target; Update disconnects.
+            _connectionStatusTarget = MessengingDevice.Connection.NotConnected;
         });
 
         Socket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_ERROR, () =>
         {
             Debug.Log("Socket.IO EVENT_ERROR");
-            _Disconnect();
+            _connectionStatusTarget = MessengingDevice.Connection.NotConnected;
         });
         Socket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_DISCONNECT, () =>
         {
             Debug.Log("Socket.IO EVENT_DISCONNECT");
-            _Disconnect();
+            _connectionStatusTarget = MessengingDevice.Connection.NotConnected;
         });
     }
 

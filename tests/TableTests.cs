@@ -221,7 +221,10 @@ public class TableTests
             var info = device.GambitClient.Info;
             using (new Other(info.server_endpoint, info.session_token, Local.Cache.user.id))
             {
-                Assert.True(SpinWait.SpinUntil(() => device.ConnectionStatus == Connection.NotConnected, 5000));
+                // The drop is applied by the next frame, on the main thread, not by the socket's.
+                Assert.False(SpinWait.SpinUntil(() => device.ConnectionStatus != Connection.Connected, 2000));
+                Host.Frames(1);
+                Assert.Equal(Connection.NotConnected, device.ConnectionStatus);
                 Host.Until(() => received.Count > 0, 20);
             }
             Assert.Equal("NotConnected", statuses.First());
@@ -232,6 +235,17 @@ public class TableTests
             Assert.Equal(new[] { "sync" }, received.Select(p => p.en));
             Assert.Same(received[0], device.ServerPayload);
             Assert.True(((NineKPayload)device.ServerPayload).gs.IsCompetitor(other.Id));
+
+            // Dropped again once connected but before a frame applies it: it reconnects all the same.
+            using (new Other(info.server_endpoint, info.session_token, Local.Cache.user.id))
+                Host.Until(() => device.ConnectionStatus == Connection.Connecting, 20);
+            Thread.Sleep(1000);
+            using (new Other(info.server_endpoint, info.session_token, Local.Cache.user.id))
+            {
+                Thread.Sleep(500);
+                Host.Until(() => received.Count > 1, 20);
+            }
+            Assert.Equal(Connection.Connected, device.ConnectionStatus);
         }
     }
 
