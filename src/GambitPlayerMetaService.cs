@@ -157,7 +157,7 @@ public class GambitPlayerMetaService : MonoBehaviour
 
     private void TriggerSubscriptions(string clubid, Local.State.Club.Member updatedOrAddedMember = null, string removedMemberId = null)
     {
-        foreach (var subscription in _subscriptions)
+        foreach (var subscription in _subscriptions.ToArray())
         {
             if (subscription.ClubId != clubid) { continue; }
             // An update takes priority; the removal id is only checked when no member is given.

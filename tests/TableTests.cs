@@ -342,6 +342,22 @@ public class TableTests
     }
 
     [Fact]
+    public void MemberChangeReachesEveryMetaSubscriberWhenOneLetsGoOrLooksUpInItsCallback()
+    {
+        var club = SignedInWithClub();
+        var table = NewTable(club, "ninek");
+        var meta = Host.Ok<GambitClient>((e, s) => Sessions.Auth(table.tableid, club.id, false, e, s)).PlayerMetaService;
+        string me = Local.Cache.user.id;
+        var heard = new List<string>();
+        GambitPlayerMetaService.Subscription once = null;
+        once = meta.Subscribe(me, m => { if (m.display_name == "Renamed") { heard.Add("once"); once.Unsubscribe(); } });
+        meta.Subscribe(me, m => { if (m.display_name == "Renamed") heard.Add("lookup " + meta.Get(me).display_name); });
+        meta.Subscribe(me, m => { if (m.display_name == "Renamed") heard.Add("kept"); });
+        Local.Store(Local.Change.UPDATE_MEMBER(club.id, new Local.State.Club.Member { id = me, display_name = "Renamed" }));
+        Assert.Equal(new[] { "once", "lookup Renamed", "kept" }, heard);
+    }
+
+    [Fact]
     public void DestroyAllClientsOfAClubLeavesTheOtherClubsClients()
     {
         var clubA = SignedInWithClub();
