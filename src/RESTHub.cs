@@ -53,6 +53,7 @@ public class RESTHub : MonoBehaviour
 			{
 				InvokeWWW();
 				idleTime = 0;
+				progress = 0;
 				retryCount++;
 			}
 			else
