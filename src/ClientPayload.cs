@@ -57,8 +57,15 @@ public static class ClientPayloadHelper
                 payload.p[0].vals = (string)param1;
                 payload.p[0].type = "string";
             }
+            //int
+            if (param2 != null && param2.GetType() == typeof(int))
+            {
+                payload.p[1].name = param2_name;
+                payload.p[1].vali = (int)param2;
+                payload.p[1].type = "integer";
+            }
             //string
-            if (param2 != null && param2.GetType() == typeof(string))
+            else if (param2 != null && param2.GetType() == typeof(string))
             {
                 payload.p[1].name = param2_name;
                 payload.p[1].vals = (string)param2;

@@ -177,15 +177,15 @@ public class DevGameSim : MonoBehaviour
       uiState = UIState.NotConnected;
     }
 
-    if (tempLastServerStateJson != null)
+    // Taken and cleared in one step, so a message arriving meanwhile waits for the next frame.
+    string serverStateJson = System.Threading.Interlocked.Exchange(ref tempLastServerStateJson, null);
+    if (serverStateJson != null)
     {
-      lastServerState.text = tempLastServerStateJson;
+      lastServerState.text = serverStateJson;
       // Later messages replace earlier ones; if several arrive between frames only the last is
       // shown.
-      currentServerState = JsonUtility.FromJson<GambitProtocolMessageServer<ServerPayload>>(tempLastServerStateJson);
+      currentServerState = JsonUtility.FromJson<GambitProtocolMessageServer<ServerPayload>>(serverStateJson);
       UpdateActionsUI();
-      // Cleared after use so the same message is not rebuilt on the next frame.
-      tempLastServerStateJson = null;
     }
   }
 
@@ -231,6 +231,10 @@ public class DevGameSim : MonoBehaviour
   /// </summary>
   void UpdateActionsUI()
   {
+    for (int index = 0; index < devActionsPanel.transform.childCount; index++)
+    {
+      Destroy(devActionsPanel.transform.GetChild(index).gameObject);
+    }
     for (int i = 0; i < currentServerState.payload.actions.Length; i++)
     {
       var devActionView = Instantiate(devActionPrefab);

@@ -26,7 +26,7 @@ public class DevGameSim_DevAction : MonoBehaviour
     if (_takeAction != null)
     {
       var param1value = Param1.text;
-      object obj1 = null;
+      object obj1 = param1value;
       if (_devAction.parameters != null && _devAction.parameters.Length >= 1 && 
           _devAction.parameters[0].type == "integer")
       {

@@ -35,6 +35,8 @@ public class DevMenuUI : MonoBehaviour
   public void SetSelectedServer(DevMenuScene.DevMenuSelectedServer selectedServer, string customServerUri)
   {
     toggleGroup.SetAllTogglesOff();
+    // Filled before a toggle goes on, since the Custom toggle's handler stores the field's text.
+    customInputField.text = customServerUri;
     if (selectedServer == DevMenuScene.DevMenuSelectedServer.Production)
     {
       productionToggle.isOn = true;
@@ -51,7 +53,6 @@ public class DevMenuUI : MonoBehaviour
     {
       customToggle.isOn = true;
     }
-    customInputField.text = customServerUri;
   }
 
   public void ButtonClicked_LaunchGame()

@@ -410,6 +410,25 @@ public class TableTests
         }
     }
 
+    [Fact]
+    public void ActionParametersCarryTheirValues_DevConsoleTextAndASecondInteger()
+    {
+        Host.Start();
+        var view = new GameObject("DevAction").AddComponent<DevGameSim_DevAction>();
+        view.ButtonLabel = view.gameObject.AddComponent<UnityEngine.UI.Text>();
+        view.Param1 = view.gameObject.AddComponent<UnityEngine.UI.InputField>();
+        view.Param1Placeholder = new GameObject("placeholder").AddComponent<UnityEngine.UI.Text>();
+        object sent = null;
+        var say = new DevGameSim.ServerPayload_Action { name = "say", parameters = new[] { new DevGameSim.ServerPayload_ActionParameter { name = "text", type = "string" } } };
+        view.Init(say, (action, param1) => sent = param1);
+        view.Param1.text = "hello";
+        view.OnButtonClicked();
+        Assert.Equal("hello", sent);
+
+        var second = ClientPayloadHelper.Create("move", 1, "from", 2, "to").p[1];
+        Assert.Equal(new object[] { "to", "integer", 2 }, new object[] { second.name, second.type, second.vali });
+    }
+
     // ---- setup, as the game does it
 
     /// <summary>Signs a new user up and in (LoginScene: the answer is stored) and creates a club (MenuScene.CreateClub).</summary>
