@@ -6,7 +6,7 @@ public static class AccountValidation {
 	public const int MIN_PASSWORD_CHARS = 8;
 	public const int MAX_PASSWORD_CHARS = 24;
 
-    private const string EMAIL_REGEX = @"^([0-9a-zA-Z]([-\.\w]*[0-9a-zA-Z])*@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,9})$";
+    private const string EMAIL_REGEX = @"^([0-9a-zA-Z]([-\.\w]*[0-9a-zA-Z])?@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,9})$";
 
     public static bool ValidateEmailPasswordWithAlert(string email, string password) {
     	string message;

@@ -267,6 +267,9 @@ public class ServiceTests : IDisposable
             Assert.Equal(expected == null, AccountValidation.Validate(name, mail, password, out message));
             Assert.Equal(expected, message);
         }
+        // A long name without the at-sign is refused at once (bounded: a stuck check fails, not hangs).
+        var longName = System.Threading.Tasks.Task.Run(() => AccountValidation.ValidateEmailPassword(new string('a', 40), "12345678", out _));
+        Assert.True(longName.Wait(TimeSpan.FromSeconds(5)) && !longName.Result);
         Assert.False(AccountValidation.ValidateEmailPasswordWithAlert(email, "short"));
         Assert.True(AccountValidation.ValidateWithAlert("abcd", email, "12345678"));
         Assert.False(AccountValidation.ValidateDisplayNameWithAlert(""));
