@@ -398,9 +398,8 @@ public class Local : MonoBehaviour
         }
         else
         {
-            // This assumes club.members is not null, because the List constructor throws on null.
-            // A partial update for a club that has no member list yet will throw.
-            var merged_members = new List<State.Club.Member>(club.members);
+            // A club that has no member list yet starts the merge from an empty one.
+            var merged_members = new List<State.Club.Member>(club.members ?? new State.Club.Member[0]);
             for (int i = 0; i < valid_members.Count; ++i)
             {
                 bool found = false;
