@@ -345,11 +345,12 @@ public class MenuSceneUI_ShopTab : MonoBehaviour, MenuSceneUI.ISubUI
         // 플레이스토어 로그인이 풀려 IAP 설치에 실패했다면 상점을 누를 때마다 IAP 설치를 다시 시도합니다.
         if (IAP.Instance.IsFailedToInitialized && !IAP.Instance.IsInitializing)
         {
-            // After a failed init with no attempt running, this restarts init and returns without
-            // switching view or recording CURRENT_VIEW. On success the handler shows the
-            // previously remembered view, not this one.
+            // After a failed init with no attempt running, this restarts init. The diamond view
+            // then returns without switching view or recording CURRENT_VIEW, so on success the
+            // handler shows the previously remembered view; the items view needs no store.
             IAP.Instance.Initialize();
-            return;
+            if (productType == ProductInfo.Strategy.iap_to_diamond)
+                return;
         }
 
         // Gold and VIP share the items list.

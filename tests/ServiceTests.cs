@@ -185,6 +185,26 @@ public class ServiceTests : IDisposable
     }
 
     [Fact]
+    public void ShopItemsTabOpensAfterTheStoreFailedToStart()
+    {
+        Host.StartApp();
+        foreach (var name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
+            typeof(IAP).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        var shop = Inactive<MenuSceneUI_ShopTab>();
+        shop.itemsScrollView = new GameObject("items"); shop.diamondsScrollView = new GameObject("diamonds"); shop.IAP_LoadingPanel = new GameObject("loading");
+        shop.itemsScrollView_Content = (RectTransform)new GameObject("itemsContent").transform;
+        shop.diamondsScrollView_Content = (RectTransform)new GameObject("diamondsContent").transform;
+        shop.itemsButtonHighlight = new GameObject("itemsButton").AddComponent<ButtonHighlight>();
+        shop.diamondsButtonHighlight = new GameObject("diamondsButton").AddComponent<ButtonHighlight>();
+        shop.itemsButtonHighlight.highlight = new GameObject("itemsOn"); shop.diamondsButtonHighlight.highlight = new GameObject("diamondsOn");
+        shop.gameObject.SetActive(true);
+        IAP.Instance.OnInitializeFailed(InitializationFailureReason.PurchasingUnavailable); // the store's answer
+        shop.ButtonClicked_Items();
+        Assert.True(shop.itemsScrollView.activeSelf);
+        Assert.False(shop.diamondsScrollView.activeSelf);
+    }
+
+    [Fact]
     public void FacebookSignInWithoutATokenFailsWithoutALoginRequest()
     {
         var server = new TcpListener(IPAddress.Loopback, 0);
