@@ -114,9 +114,6 @@ public class MenuSceneUI_ClubsTab : MonoBehaviour, MenuSceneUI.ISubUI
 		if (club == null)
 			return;
 
-		if (club.is_archive)
-			return;
-
 		// check duplicate
 		var items = clubsTab_itemsRoot.GetComponentsInChildren<MenuSceneUI_ClubItem>();
 		for (int i = 0; i < items.Length; i++) {
@@ -130,6 +127,9 @@ public class MenuSceneUI_ClubsTab : MonoBehaviour, MenuSceneUI.ISubUI
 				return;
 			}
 		}
+
+		if (club.is_archive)
+			return;
 
 		var obj = GameObject.Instantiate(clubItem_template, clubsTab_itemsRoot.transform, false);
 		obj.Setup(menuScene, club, animate ? (int?) (clubsTab_itemsRoot.childCount - 1) : null);
