@@ -56,6 +56,8 @@ public class AppVersionAndMaintenanceCheck : MonoBehaviour
 	{
 		AppDialog.ForceCloseAll();
 		IsDeprecated = false;
+		NewerAvailable = false;
+		IsDeprecating = false;
 
 		System.Version versionMinusRevision = new System.Version(App.VERSION.Major, App.VERSION.Minor, App.VERSION.Build);
 		Debug.Log("app-version = " + versionMinusRevision);

@@ -554,9 +554,8 @@ public class Local : MonoBehaviour
             if (_cache != null)
                 return _cache;
             
-            // Lazy load. A stored string that is empty or cannot be parsed is deleted and null is
-            // returned. A later access then falls through to a fresh State, because the key no
-            // longer exists.
+            // Lazy load. A stored string that is empty or cannot be parsed is deleted, and the
+            // access then falls through to a fresh State, because the key no longer exists.
             if (PlayerPrefs.HasKey(STORE_KEY))
             {
                 string json = PlayerPrefs.GetString(STORE_KEY);
@@ -564,7 +563,7 @@ public class Local : MonoBehaviour
                 {
                     _cache = null;
                     PlayerPrefs.DeleteKey(STORE_KEY);
-                    return null;
+                    return _Cache;
                 }
                 
                 State obj = null;
@@ -582,7 +581,7 @@ public class Local : MonoBehaviour
                 {
                     _cache = null;
                     PlayerPrefs.DeleteKey(STORE_KEY);
-                    return null;
+                    return _Cache;
                 }
                 else
                 {

@@ -176,6 +176,10 @@ public class LoginScene : MonoBehaviour
                         fcm_token = FCM.FCM_Token
                     }, false);
                 }
+                else
+                {
+                    AccountAPIError.HandleError(error);
+                }
             },
             success: (API999K.SignupResponse signupResponse) => {
                 LoadingUI.Hide();
@@ -274,6 +278,7 @@ public class LoginScene : MonoBehaviour
             {
                 LoadingUI.Hide();
                 App.Reset();
+                AccountAPIError.HandleError(error);
             },
             success: (response) =>
             {
