@@ -398,9 +398,8 @@ public class Local : MonoBehaviour
         }
         else
         {
-            // This assumes club.members is not null, because the List constructor throws on null.
-            // A partial update for a club that has no member list yet will throw.
-            var merged_members = new List<State.Club.Member>(club.members);
+            // A club that has no member list yet starts the merge from an empty one.
+            var merged_members = new List<State.Club.Member>(club.members ?? new State.Club.Member[0]);
             for (int i = 0; i < valid_members.Count; ++i)
             {
                 bool found = false;
@@ -555,9 +554,8 @@ public class Local : MonoBehaviour
             if (_cache != null)
                 return _cache;
             
-            // Lazy load. A stored string that is empty or cannot be parsed is deleted and null is
-            // returned. A later access then falls through to a fresh State, because the key no
-            // longer exists.
+            // Lazy load. A stored string that is empty or cannot be parsed is deleted, and the
+            // access then falls through to a fresh State, because the key no longer exists.
             if (PlayerPrefs.HasKey(STORE_KEY))
             {
                 string json = PlayerPrefs.GetString(STORE_KEY);
@@ -565,7 +563,7 @@ public class Local : MonoBehaviour
                 {
                     _cache = null;
                     PlayerPrefs.DeleteKey(STORE_KEY);
-                    return null;
+                    return _Cache;
                 }
                 
                 State obj = null;
@@ -583,7 +581,7 @@ public class Local : MonoBehaviour
                 {
                     _cache = null;
                     PlayerPrefs.DeleteKey(STORE_KEY);
-                    return null;
+                    return _Cache;
                 }
                 else
                 {
