@@ -37,7 +37,8 @@ public class ChipsUI : MonoBehaviour
 
     void Update()
     {
-        UpdatePosition(_control.Current);
+        if (_control.Current != null)
+            UpdatePosition(_control.Current);
 
 
         // Chip animations are skipped entirely in pokdeng rooms; the bet box still updates.
@@ -55,8 +56,8 @@ public class ChipsUI : MonoBehaviour
         if (payload.localChanges.bet.HasValue && payload.SelfPlayer.slot == chairUI.Slot)
         {
             var bets = payload.SelfPlayer.bets;
-            // Assumes bets is non-empty for the self player here; an empty array would throw.
-            var currentBet = bets[bets.Length - 1];
+            // With no committed bet yet the pending bet is shown alone.
+            var currentBet = bets.Length > 0 ? bets[bets.Length - 1] : 0;
             chipsText.text = (currentBet + payload.localChanges.bet.Value).ToString();
             box.gameObject.SetActive(true);
         }
@@ -103,9 +104,9 @@ public class ChipsUI : MonoBehaviour
         this._animating_startround = payload.srt;
         this._animating_finishround = payload.frt;
 
-        // Needs at least two entries; the previous bet being positive means a chip was placed this
-        // round. A single-entry bets array throws here.
-        placechip_anim.Enabled = player.bets[player.bets.Length - 2] > 0;
+        // The previous bet being positive means a chip was placed this round; a single entry has
+        // no previous bet.
+        placechip_anim.Enabled = player.bets.Length > 1 && player.bets[player.bets.Length - 2] > 0;
         // Earn animation only plays for a player who won a pot this round.
         earnchip_anim.Enabled = payload.gs.HasWinner && payload.gs.HasWinningPot(player);
     }

@@ -51,7 +51,8 @@ public class GambitPreAction : MonoBehaviour
     private bool GetCallAmountHint(out int callAmountHint)
     {
         var payload = _gambitClient.MessengingDevice.ServerPayload;
-        return payload.SelfPlayerBase.FindActionHint("call", "amount", out callAmountHint);
+        callAmountHint = 0;
+        return payload != null && payload.SelfPlayerBase.FindActionHint("call", "amount", out callAmountHint);
     }
 
     public bool IsSet { get { return SavedPreAction != PreAction.None; } }

@@ -83,6 +83,7 @@ public class GameScene : ConfigurableScene {
 			gambitClient.MessengingDevice.Workflow.EnterVisualization();
 
 		} catch (Exception e) {
+			clientCreated = true;
 			Debug.LogException(e);
 			Back();
 		}

@@ -48,6 +48,9 @@ public class HintCardsUI : MonoBehaviour
 
         // Reveal only runs for other players at game end when their cards are known.
         reveal_anim.Enabled = player != payload.SelfPlayer && payload.IsEnded && player.cards != null;
+        // Without the reveal the backs get back their full width, flattened by an earlier reveal.
+        if (!reveal_anim.Enabled)
+            RevealCardAnimation(this, 0, 0);
         ShowActives(player.camo);
     }
 

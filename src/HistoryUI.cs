@@ -34,6 +34,7 @@ public class HistoryUI : MonoBehaviour
 
     void OnDestroy()
     {
+        control.Changed -= Control_Changed;
         this.control.GambitClient.MessengingDevice.ServerPayloadReceived -= PayloadReceived;
     }
 
@@ -177,6 +178,7 @@ public class HistoryUI : MonoBehaviour
         this.game_details_root.SetActive(false);
 
         this.games_list_root.SetActive(true);
+        this.no_record.SetActive(false);
 
         this.header_text.text = LocalizationService.Get("gameplay_statistic_hand_history", "My Previous Games");
 

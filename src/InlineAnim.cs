@@ -47,8 +47,8 @@ public class InLineAnim<TContext>
 
     public Command AddCommand(TContext context, float elapseFrom, float elapseTo, Callback callback)
     {
-        // An equal from and to is accepted, but Process then divides by zero.
-        if (elapseTo < elapseFrom)
+        // An equal from and to is refused, as Process divides by their difference.
+        if (elapseTo <= elapseFrom)
         {
             Debug.LogWarning("to must > from");
             return null;

@@ -98,5 +98,7 @@ public class LightningSpace2D : MonoBehaviour
     private void OnDestroy()
     {
         Clear();
+        if (renderTexture != null)
+            Destroy(renderTexture);
     }
 }

@@ -180,8 +180,12 @@ public class MovingCardsUI : MonoBehaviour
                 if (!cardsRevealer.isAnimatingOut)
                 {
                     cards.UnshowBack();
+                    var revealer = cardsRevealer;
                     cardsRevealer.AnimateOut(() =>
                     {
+                        // A revealer made for a newer hand meanwhile is left alone.
+                        if (cardsRevealer != revealer)
+                            return;
                         cardsRevealer = null;
                         _control.GambitClient.MessengingDevice.EmitAction("seen", null, string.Empty, null, string.Empty);
                     });

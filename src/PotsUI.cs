@@ -51,7 +51,7 @@ public class PotsUI : MonoBehaviour {
 		}
 		pots_content_root.SetActive(true);
 
-		// The pool only grows. Entries beyond the current smp length aren't touched here.
+		// The pool only grows; entries beyond the current smp length are hidden below.
 		for (int i = pots_ui.Count; i < payload.gs.smp.Length; i++)
 		{
 			PotUI potUI = (PotUI) Instantiate(pot_template, pots_content_root.transform);
@@ -71,6 +71,8 @@ public class PotsUI : MonoBehaviour {
 				pots_ui[i].Hide();
 			}
 		}
+		for (int i = payload.gs.smp.Length; i < pots_ui.Count; i++)
+			pots_ui[i].Hide();
 		_animating_startround = payload.srt;
         _animating_finishround = payload.frt;
 		// Pots are removed only once there is a winner. The show animation runs only in round

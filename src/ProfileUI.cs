@@ -46,6 +46,8 @@ public class ProfileUI : MonoBehaviour
 
         turn_animator = new InLineAnim<ProfileUI>();
         flip_anim = turn_animator.AddCommand(this, 0, 0.25f, TurnFlipAnimation);
+        // No turn to flip until Show, which may come before any payload does.
+        flip_anim.Enabled = false;
 
         round_animator = new InLineAnim<ProfileUI>();
         // Earn count-up starts at 1.8 s, after dealing, and lasts 0.2 s.
@@ -262,9 +264,8 @@ public class ProfileUI : MonoBehaviour
         }
 
         var t = Mathf.SmoothStep(prev, curr, stateTimeLapsedPercent);
-        // The clamp keeps the count between the old and new values; with prev above curr the range
-        // is reversed and the result differs.
-        var clamped = Mathf.Clamp((int)t, prev, curr);
+        // The clamp keeps the count between the old and new values, whichever is higher.
+        var clamped = Mathf.Clamp((int)t, Math.Min(prev, curr), Math.Max(prev, curr));
         profile.currencyText.text = clamped.ToString();
     }
 }

@@ -177,6 +177,8 @@ public class TableSwitchItem : MonoBehaviour
     }
     public void Click()
     {
+        if (client == null)
+            return;
         var gameVisAgent = GetComponentInParent<GameVisAgent>();
         if (gameVisAgent != null)
         {

@@ -63,7 +63,7 @@ public class TableUI : MonoBehaviour
 		// Before the table starts (tbst false), the start button appears only if the local player
 		// has a "starttable" action; otherwise the waiting text appears. Both are hidden once the
 		// table starts.
-		bool startTableButtonVisible = !change.after.gs.tbst && change.after.SelfPlayer.FindAction("starttable") != null;
+		bool startTableButtonVisible = !change.after.gs.tbst && change.after.IsValidAction("starttable");
 		startTableButton.SetActive(startTableButtonVisible);
 		bool waitAdminTextVisible = !change.after.gs.tbst && !startTableButtonVisible;
         waitAdminText.SetActive(waitAdminTextVisible);

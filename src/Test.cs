@@ -50,4 +50,10 @@ public class Test : MonoBehaviour
         lightning2D = new Lightning2D(maincam, lightningBoltPrefab);
         lightning2D.SetPathFromUI(new GameObject[] { img1.gameObject, img2.gameObject });
     }
+
+    void OnDestroy()
+    {
+        if (renderTexture != null)
+            Destroy(renderTexture);
+    }
 }

@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Quobject.SocketIoClientDotNet.Client;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Connection = MessengingDevice.Connection;
 using Engine = UnityEngine.Engine;
@@ -378,6 +379,90 @@ public class TableTests
             Console.SetError(console);
             Debug.unityLogger.logEnabled = logging;
         }
+    }
+
+    [Fact]
+    public void TableScreenPartsStandAMissingPayloadAndShowBetsPotsChipsAndCardBacks()
+    {
+        var club = SignedInWithClub();
+        var table = NewTable(club, "ninek");
+        var client = Host.Ok<GambitClient>((e, s) => Sessions.Auth(table.tableid, club.id, false, e, s));
+        // Before the sync there is no payload: a fixed call can still be chosen, and a seat's chips run.
+        client.PreAction.Set(GambitPreAction.PreAction.CALLX);
+        var vis = new GameObject("NineKVis").AddComponent<NineKVisController>();
+        vis._Init(new GameObject("GameVisAgent").AddComponent<GameVisAgent>(), client);
+        var chair = Part<ChairUI>(vis);
+        var pots = Part<PotsUI>(vis);
+        pots.pot_template = Part<PotUI>(pots);
+        pots.pot_template.amount_Text = Part<Text>(pots.pot_template);
+        pots.pots_content_root = Part<Image>(pots).gameObject;
+        var chips = Part<ChipsUI>(chair);
+        chips.box = Part<Image>(chips); chips.image = Part<Image>(chips); chips.movingChip = Part<Image>(chips);
+        chips.chipsText = Part<Text>(chips); chips.pots = pots;
+        var profile = Part<ProfileUI>(chair);
+        profile.avatar = Part<FakeAvatar>(profile); profile.nameText = Part<Text>(profile); profile.currencyText = Part<Text>(profile);
+        profile.statusText = Part<Text>(profile); profile.dim = Part<Image>(profile); profile.timer = Part<TimerUI>(profile);
+        profile.timer.progressLine = Part<Image>(profile); profile.timer.progressOverlay = Part<Image>(profile);
+        profile.timer.glareRoot = Part<Image>(profile).gameObject; profile.timer.glare = Part<Image>(profile);
+        var hints = Part<HintCardsUI>(chair);
+        var backs = Enumerable.Range(0, 3).Select(i => Part<HintCardUI>(hints)).ToList();
+        foreach (var part in backs.Concat(new Component[] { chair, pots, chips, profile, profile.timer, hints })) part.gameObject.SetActive(true);
+        Assert.DoesNotContain("Exception", Logged(() => Host.Frames(3)));
+        Assert.Null(vis.Current);
+        Assert.True(client.PreAction.IsSet);
+        client.PreAction.Reset();
+
+        // Seated, a bet chosen before any committed one shows alone.
+        Host.Until(() => vis.Current != null, 20);
+        client.MessengingDevice.EmitAction("sit", 0, "slot");
+        Host.Until(() => vis.Current.SelfSittingSlot == 0);
+        vis.Current.localChanges.bet = 20;
+        Host.Frames(1);
+        Assert.Equal("20", chips.chipsText.text);
+        vis.Current.localChanges.bet = null;
+
+        // A hand that b won: a's first bet, fewer pots than before, a's chips down to 900, a's backs flattened
+        // by the reveal and given back their width in the next hand.
+        string hand = "{\"srt\":" + ((int)client.Timer.current_time - 10) + ",\"gs\":{\"smp\":[{\"val\":90}],\"comp\":["
+            + "{\"id\":\"a\",\"slot\":0,\"bets\":[50],\"ch\":900,\"ch_p\":1000,\"play\":true,\"camo\":2,\"c\":[1,2]},"
+            + "{\"id\":\"b\",\"slot\":1,\"bets\":[50],\"ch\":1100,\"ch_p\":1000,\"play\":true,\"win\":true}]}}";
+        var won = JsonUtility.FromJson<NineKPayload>(hand);
+        chips.Show(won, won.gs.comp[0]);
+        Assert.Equal("50", chips.chipsText.text);
+        pots.Show(JsonUtility.FromJson<NineKPayload>("{\"gs\":{\"smp\":[{\"val\":60},{\"val\":30}]}}"));
+        pots.Show(won);
+        Assert.Equal(new[] { true, false }, pots.pots_content_root.GetComponentsInChildren<PotUI>(true).Select(p => p.gameObject.activeSelf));
+        profile.Show(won, won.gs.comp[0]);
+        hints.Show(won, won.gs.comp[0]);
+        Host.Frames(1);
+        Assert.Equal("900", profile.currencyText.text);
+        Assert.Equal(0f, backs[0].transform.localScale.x);
+        var next = JsonUtility.FromJson<NineKPayload>(hand.Replace(",\"win\":true", "").Replace(",\"c\":[1,2]", ""));
+        hints.Show(next, next.gs.comp[0]);
+        Host.Frames(1);
+        Assert.Equal(1f, backs[0].transform.localScale.x);
+    }
+
+    /// <summary>A part of the table prefab: a child holding T, woken (Awake) once activated.</summary>
+    static T Part<T>(Component parent) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        go.transform.SetParent(parent.transform);
+        return go.AddComponent<T>();
+    }
+
+    /// <summary>Runs the frames with the game's log on and returns what was logged.</summary>
+    static string Logged(Action frames)
+    {
+        var log = new StringWriter();
+        var console = Console.Error;
+        bool logging = Debug.unityLogger.logEnabled;
+        Console.SetError(TextWriter.Synchronized(log));
+        Debug.unityLogger.logEnabled = true;
+        try { frames(); }
+        finally { Console.SetError(console); Debug.unityLogger.logEnabled = logging; }
+        return log.ToString();
     }
 
     // ---- setup, as the game does it
