@@ -12,7 +12,8 @@ public class DealerUI : MonoBehaviour {
 	}
 
 	private void Update() {
-		UpdatePosition(control.Current);
+		if (control.Current != null)
+			UpdatePosition(control.Current);
 	}
 
 	private void UpdatePosition(NineKPayload payload) {

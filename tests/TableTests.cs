@@ -404,9 +404,11 @@ public class TableTests
         profile.statusText = Part<Text>(profile); profile.dim = Part<Image>(profile); profile.timer = Part<TimerUI>(profile);
         profile.timer.progressLine = Part<Image>(profile); profile.timer.progressOverlay = Part<Image>(profile);
         profile.timer.glareRoot = Part<Image>(profile).gameObject; profile.timer.glare = Part<Image>(profile);
+        var dealer = Part<DealerUI>(chair);
+        dealer.dealerImage = Part<Image>(dealer);
         var hints = Part<HintCardsUI>(chair);
         var backs = Enumerable.Range(0, 3).Select(i => Part<HintCardUI>(hints)).ToList();
-        foreach (var part in backs.Concat(new Component[] { chair, pots, chips, profile, profile.timer, hints })) part.gameObject.SetActive(true);
+        foreach (var part in backs.Concat(new Component[] { chair, pots, chips, profile, profile.timer, dealer, hints })) part.gameObject.SetActive(true);
         Assert.DoesNotContain("Exception", Logged(() => Host.Frames(3)));
         Assert.Null(vis.Current);
         Assert.True(client.PreAction.IsSet);
