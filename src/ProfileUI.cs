@@ -264,7 +264,7 @@ public class ProfileUI : MonoBehaviour
         }
 
         var t = Mathf.SmoothStep(prev, curr, stateTimeLapsedPercent);
-        // The clamp keeps the count between the old and new values, whichever is higher.
+        // The clamp keeps the count between the old and new values, in either order.
         var clamped = Mathf.Clamp((int)t, Math.Min(prev, curr), Math.Max(prev, curr));
         profile.currencyText.text = clamped.ToString();
     }
