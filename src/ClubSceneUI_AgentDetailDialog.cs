@@ -45,6 +45,9 @@ public class ClubSceneUI_AgentDetailDialog : ClubSceneUI.SubUI, ClubSceneUI.IDia
                 agent_id,
                 success =>
                 {
+                    // A late reply for an agent no longer shown is dropped.
+                    if (success.agent.id != agent_id)
+                        return;
                     cache_agent_detail = success;
                     OnSuccess(success);
                 },

@@ -51,15 +51,15 @@ public class ClubSceneUI_AgentDialog : ClubSceneUI.SubUI, ClubSceneUI.IDialog, C
     }
 
     /// <summary>
-    /// Show activates the object first, which runs OnEnable and Refresh before tsLogHelper is
-    /// replaced here.
+    /// Show builds the queue, then activates the object, which runs OnEnable and Refresh before
+    /// tsLogHelper is replaced here.
     /// </summary>
     public void Show(string agentId) {
         currentAgentId = agentId;
+        Invalidate();
         gameObject.SetActive(true);
 
-        // The helper receives loadingQueue as it is now; on the first Show Invalidate has not yet
-        // built the queue, so it may be null.
+        // The helper receives the loadingQueue that Invalidate built above.
         tsLogHelper = new ClubScene_TransactionLogHelper(
             clubScene,
             loadingTradeRecords,

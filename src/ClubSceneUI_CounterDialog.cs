@@ -138,8 +138,8 @@ public class ClubSceneUI_CounterDialog : ClubSceneUI.SubUI, ClubSceneUI.IDialog
         }
 
         var membersList = new System.Collections.Generic.List<Local.State.Club.Member>(members);
-        // display_name must not be null here, or the sort throws.
-        membersList.Sort((a, b) => a.display_name.CompareTo(b.display_name));
+        // A null display_name sorts first.
+        membersList.Sort((a, b) => string.Compare(a.display_name, b.display_name));
 
         int count = 0;
 

@@ -175,6 +175,9 @@ public class ClubSceneUI_MemberDetailsDialog : ClubSceneUI.SubUI, ClubSceneUI.ID
                             error =>
                             {
                                 LoadingUI.Hide();
+                                // The toggles go back to the stored role, which did not change.
+                                NotificationUI.Show(error.errorMessage, 2.5f);
+                                SetRoleToggleExplicit(memberType);
                             },
                             response =>
                             {
@@ -218,6 +221,8 @@ public class ClubSceneUI_MemberDetailsDialog : ClubSceneUI.SubUI, ClubSceneUI.ID
                             error =>
                             {
                                 LoadingUI.Hide();
+                                NotificationUI.Show(error.errorMessage, 2.5f);
+                                SetRoleToggleExplicit(memberType);
                             },
                             response =>
                             {

@@ -23,7 +23,7 @@ public class ClubSceneUI_RoomCreateDialog : ClubSceneUI.SubUI, ClubSceneUI.IDial
 
     void Awake() {
         // Collected once, including inactive children, so OnEnable can reset every toggle.
-        allToggles = GetComponentsInChildren<Toggle>();
+        allToggles = GetComponentsInChildren<Toggle>(true);
     }
 
     public void Invalidate() {

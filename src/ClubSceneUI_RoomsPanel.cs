@@ -100,6 +100,8 @@ public class ClubSceneUI_RoomsPanel : ClubSceneUI.SubUI, ClubSceneUI.ISubUI {
             if (item == null || item.table == null)
                 continue;
             if (item.enabled && item.table.tableid == table.tableid) {
+                // The listed item shows the table's new state instead.
+                item.Setup(table, OnRoomClicked);
                 return;
             }    
         }

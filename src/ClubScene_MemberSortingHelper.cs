@@ -45,12 +45,12 @@ public class ClubScene_MemberSortingHelper
 	{
 		members.Sort(delegate(Local.State.Club.Member a, Local.State.Club.Member b)
 		{
-			return GetSortValue(CurrentSorting, b) - GetSortValue(CurrentSorting, a);
+			return GetSortValue(CurrentSorting, b).CompareTo(GetSortValue(CurrentSorting, a));
 		});
 	}
 
 	/// <summary>
-	/// Values are scaled by 100 to an int so the comparer can subtract them. For example, rake
+	/// Values are scaled by 100 to an int so the comparer can compare them. For example, rake
 	/// 1.234 becomes 123, so differences below 0.01 count as ties. Winnings are truncated to a
 	/// whole number before scaling.
 	/// </summary>

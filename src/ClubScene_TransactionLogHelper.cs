@@ -8,6 +8,8 @@ using System.Collections.Generic;
 public class ClubScene_TransactionLogHelper
 {
 	private bool _loadingTradeRecords = false;
+	// Counts invalidations; a reply to a request made before the latest one is dropped.
+	private int _invalidations = 0;
 
 	public List<API999K.GetTradeRecordsResponse.TransferLogs> cacheTransferLogs = new List<API999K.GetTradeRecordsResponse.TransferLogs>();
 
@@ -29,8 +31,8 @@ public class ClubScene_TransactionLogHelper
 	public void InvalidateTradeRecords()
 	{
 		cacheTransferLogs.Clear();
-		// Clearing the flag makes any reply still in flight add its page to the cache without
-		// drawing it.
+		// A reply still in flight is dropped, and clearing the flag lets a new request start.
+		_invalidations++;
 		_loadingTradeRecords = false;
 	}
 
@@ -72,17 +74,19 @@ public class ClubScene_TransactionLogHelper
 		loadingQueue.LastItemPosition(loadingTradeRecords.gameObject);
 		loadingQueue.additionalItemOffset = 1;
 		seeMore.SetActive(false);
+		int invalidations = _invalidations;
+		System.Action<API999K.GetTradeRecordsResponse> success = response => { if (invalidations == _invalidations) GetTradeRecordsSuccess(response); };
+		System.Action<RESTHub.RESTError> error = e => { if (invalidations == _invalidations) GetTradeRecordsError(e); };
 		if (string.IsNullOrEmpty(agent_id)) {
-			clubScene.GetTradeRecords(startKey, 10, GetTradeRecordsSuccess, GetTradeRecordsError);
+			clubScene.GetTradeRecords(startKey, 10, success, error);
 		} else {
-			clubScene.GetTradeRecords(agent_id, startKey, 10, GetTradeRecordsSuccess, GetTradeRecordsError);
+			clubScene.GetTradeRecords(agent_id, startKey, 10, success, error);
 		}
 	}
 
 	private void GetTradeRecordsSuccess(API999K.GetTradeRecordsResponse response)
 	{
-		// The page is cached even when loading was invalidated, so that LoadOrRestore can still
-		// show it later.
+		// Only replies to requests made since the last invalidation arrive here.
 		cacheTransferLogs.Add(response.transfer_log);
 		loadingTradeRecords.SetActive(false);
 		if (_loadingTradeRecords)
@@ -98,6 +102,8 @@ public class ClubScene_TransactionLogHelper
 		_loadingTradeRecords = false;
 		loadingTradeRecords.SetActive(false);
 		loadingQueue.additionalItemOffset = 0;
+		// See More comes back so a failed page can be asked for again.
+		TryShowSeeMore();
 	}
 
 	public void RestoreTradeRecordItems()
