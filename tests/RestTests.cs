@@ -399,6 +399,16 @@ public partial class RestTests
         Host.Until(() => { queue.Process(); return shown.Count == 11; });
         Assert.Equal(1, shown[10]);
         Assert.False(seeMore.activeSelf);
+
+        // Invalidated with a page on its way and reloaded at once: only the new request's page is drawn and kept.
+        log.TryLoadTradeRecords();
+        log.InvalidateTradeRecords();
+        log.TryLoadTradeRecords();
+        Host.Until(() => { queue.Process(); return shown.Count == 21; });
+        Host.Ok<API999K.GetTradeRecordsResponse>((e, s) => ClubScene(club.id).GetTradeRecords(null, 10, s, e));
+        queue.Process();
+        Assert.Equal(21, shown.Count);
+        Assert.Single(log.cacheTransferLogs);
     }
 
     // ---- members and agents
@@ -463,6 +473,135 @@ public partial class RestTests
         Assert.Equal(agent.id, detail.agent.id);
         Assert.Equal(0, detail.agent_detail.total.sumWin);
         Assert.NotNull(detail.agent_detail.lastWeek);
+    }
+
+    // ---- club screen
+
+    /// <summary>A part of the club screen under parent, its UI parts wired; left inactive when asked.</summary>
+    static T Part<T>(Component parent, ClubScene scene = null, bool active = true) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        if (parent != null) go.transform.SetParent(parent.transform);
+        var part = go.AddComponent<T>();
+        if (part is ClubSceneUI.SubUI) (part as ClubSceneUI.SubUI).clubScene = scene;
+        go.SetActive(active);
+        return Wire(part);
+    }
+
+    /// <summary>
+    /// Gives each unset public field of the script that holds a UI part (a UnityEngine.UI type, a
+    /// layout, avatar, animation, GameObject or RectTransform) an object of its own under the script.
+    /// </summary>
+    static T Wire<T>(T script) where T : Component
+    {
+        foreach (var f in script.GetType().GetFields())
+        {
+            var t = f.FieldType;
+            if (f.GetValue(script) != null || !(t.Namespace == "UnityEngine.UI" || t == typeof(GameObject) || t == typeof(RectTransform) || t == typeof(DynamicLayout)
+                || t == typeof(BounceIn) || t == typeof(AvatarVisibilityDetector) || typeof(AvatarImage).IsAssignableFrom(t))) continue;
+            var go = new GameObject(f.Name);
+            go.transform.SetParent(script.transform);
+            f.SetValue(script, t == typeof(GameObject) ? go : t == typeof(RectTransform) ? go.transform : (object)go.AddComponent(t));
+        }
+        return script;
+    }
+
+    [Fact]
+    public void ClubScreenListsEveryMemberAtTheCounterAndEachTablesLatestState()
+    {
+        Start();
+        var owner = NewUser();
+        var club = NewClub(owner);
+        NewMember(club, owner);
+        Host.Ok<API999K.CreateClubTableResponse>((e, s) => API999K.CreateClubTable(new API999K.CreateClubTableRequest { settings = Room(1800) }, club.id, owner.access_token, e, s));
+        SignIn(owner);
+        var root = new GameObject("ClubScene");
+        root.SetActive(false);
+        var scene = root.AddComponent<ClubScene>();
+        scene.Config(club.id);
+        scene.clubSceneUI = Wire(root.AddComponent<ClubSceneUI>());
+        scene.clubSceneUI.clubScene = scene;
+        var rooms = Part<ClubSceneUI_RoomsPanel>(root.transform, scene);
+        rooms.createRoomButton = Part<ClubSceneUI_RoomItem>(rooms);
+        rooms.roomTemplate = Part<ClubSceneUI_RoomItem>(rooms);
+        // The counter dialog starts hidden, as the screen's Init leaves it.
+        var counter = Part<ClubSceneUI_CounterDialog>(root.transform, scene, false);
+        counter.memberItem_template = Part<ClubSceneUI_MemberItem>(counter);
+        root.SetActive(true);
+
+        Host.Until(() => rooms.roomsScrollView_itemsRoot.childCount == 1 && Cached(club.id).FindMember(owner.id) != null);
+        var listed = rooms.roomsScrollView_itemsRoot.GetChild(0).GetComponent<ClubSceneUI_RoomItem>();
+        Assert.Equal("0/6", listed.member_Text.text);
+        // An update of a listed table (a player sat down) is drawn on its item.
+        var table = listed.table;
+        Local.Store(Local.Change.UPDATE_TABLE(club.id, new Local.State.Club.Table { tableid = table.tableid, duration = table.duration, settings = table.settings, realtimedata = new Local.State.Club.Table.RealtimeData { players_count = 3 } }));
+        Assert.Equal("3/6", listed.member_Text.text);
+
+        // A member change pushed without a name: the counter still lists every member.
+        Host.Ok<API999K.GetClubMembersResponse>((e, s) => scene.TryQueryMembers(e, s));
+        Local.Store(Local.Change.UPDATE_MEMBER(club.id, new Local.State.Club.Member { id = owner.id }));
+        counter.gameObject.SetActive(true);
+        Host.Until(() => counter.membersScrollView_contentRoot.childCount == 2);
+    }
+
+    [Fact]
+    public void AgentDialogListsMembersOnItsFirstOpenAndLoadsTheAgentsTradeRecords()
+    {
+        Start();
+        var owner = NewUser();
+        var club = NewClub(owner);
+        var agent = NewAgent(club, owner);
+        var member = NewMember(club, owner);
+        Host.Ok<API999K.TransferAgentChipResponse>((e, s) => API999K.TransferAgentChip(new API999K.TransferAgentChipRequest { agent_id = agent.id, chip = 500 }, club.id, owner.access_token, e, s));
+        SignIn(owner);
+        var scene = ClubScene(club.id);
+        Host.Ok<API999K.GetClubMembersResponse>((e, s) => scene.TryQueryMembers(e, s));
+        // Opened from the member details before the club screen's Invalidate has reached it.
+        var dialog = Part<ClubSceneUI_AgentDialog>(null, scene, false);
+        dialog.memberItem_template = Part<ClubSceneUI_MemberItem>(dialog);
+        var rows = dialog.membersScrollView_contentRoot;
+
+        dialog.Show(agent.id);
+        Host.Until(() => rows.childCount == 1);
+        Assert.Equal(member.id, rows.GetChild(0).GetComponent<ClubSceneUI_MemberItem>().member_id);
+        dialog.ButtonClicked_View_GrantDownlineCredit();
+        Host.Until(() => rows.childCount == 1 && rows.GetChild(0).GetComponent<ClubSceneUI_MemberItem>().traderecord_chip_Text.text == "500");
+    }
+
+    [Fact]
+    public void MemberRoleChangeThatFailsIsShownAndTheRoleTogglesGoBack()
+    {
+        Start();
+        var owner = NewUser();
+        var club = NewClub(owner);
+        var member = NewMember(club, owner);
+        var agent = NewAgent(club, owner);
+        SignIn(owner);
+        var scene = ClubScene(club.id);
+        Host.Ok<API999K.GetClubMembersResponse>((e, s) => scene.TryQueryMembers(e, s));
+        // Another admin's device kicks the member and degrades the agent; this cache still has them as they were.
+        Host.Ok<API999K.DeleteClubMemberResponse>((e, s) => API999K.KickClubMember(new API999K.DeleteClubMemberRequest { member_id = member.id }, club.id, owner.access_token, e, s));
+        Host.Ok<API999K.DegradeAgentResponse>((e, s) => API999K.DegradeAgent(new API999K.DegradeAgentRequest { agent_id = agent.id }, club.id, owner.access_token, e, s));
+        var dialog = Part<ClubSceneUI_MemberDetailsDialog>(null, scene, false);
+        dialog.roleToggle_member.group = dialog.roleToggle_agent.group = dialog.roleToggleGroup;
+        Func<string> notice = () => { var n = UnityEngine.Object.FindObjectOfType<NotificationUI>(); return n == null ? null : n.notifcationText.text; };
+
+        dialog.Show(member.id);
+        dialog.roleToggle_agent.isOn = true;
+        dialog.RoleSelected_Agent(true);
+        Dialogs().Single().Close(0);
+        Host.Until(() => notice() != null);
+        Assert.True(dialog.roleToggle_member.isOn && !dialog.roleToggle_agent.isOn);
+
+        NotificationUI.Hide();
+        Host.Frames(1);
+        dialog.Show(agent.id);
+        dialog.roleToggle_member.isOn = true;
+        dialog.RoleSelected_Member(true);
+        Dialogs().Single().Close(0);
+        Host.Until(() => notice() != null);
+        Assert.True(dialog.roleToggle_agent.isOn && !dialog.roleToggle_member.isOn);
     }
 
     // ---- tables
