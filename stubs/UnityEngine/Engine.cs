@@ -98,13 +98,12 @@ namespace UnityEngine
 
         internal static void ActivationChanged(GameObject go, bool active)
         {
-            if (!go.activeSelf) return;
             foreach (var c in go.Components.ToList())
             {
                 if (active && !c.awoken) Wake(c);
                 else if (c is Behaviour b && b.awoken && b.enabled) SetEnabled(b, active);
             }
-            foreach (var child in go.transform.children.ToList()) ActivationChanged(child.gameObject, active);
+            foreach (var child in go.transform.children.ToList()) if (child.gameObject.activeSelf) ActivationChanged(child.gameObject, active);
         }
 
         internal static void Kill(Component c)
