@@ -386,15 +386,8 @@ public class TableTests
     public void SocketTestToolGetsItsGetstateAnswered()
     {
         Host.Start();
-        var log = new StringWriter();
-        var writer = TextWriter.Synchronized(log);
-        var console = Console.Error;
-        bool logging = Debug.unityLogger.logEnabled;
-        Console.SetError(writer);
-        Debug.unityLogger.logEnabled = true;
-        try
+        Logged(text =>
         {
-            Func<string> text = () => { lock (writer) return log.ToString(); };
             var tool = new GameObject("test_socketio").AddComponent<test_socketio>();
             tool.serverUrl = backend.EndPoint + "/socket.io/";
             Host.Until(() => text().Contains("Socket.IO connected"), 30);
@@ -403,12 +396,7 @@ public class TableTests
             Host.Until(() => text().Contains(result));
             string answer = text().Substring(text().IndexOf(result) + result.Length).Split('\n')[0];
             Assert.Equal("getstate", (string)JObject.Parse(answer)["payload"]["eventname"]);
-        }
-        finally
-        {
-            Console.SetError(console);
-            Debug.unityLogger.logEnabled = logging;
-        }
+        });
     }
 
     [Fact]
@@ -458,7 +446,7 @@ public class TableTests
         var hints = Part<HintCardsUI>(chair);
         var backs = Enumerable.Range(0, 3).Select(i => Part<HintCardUI>(hints)).ToList();
         foreach (var part in backs.Concat(new Component[] { chair, pots, chips, profile, profile.timer, dealer, hints })) part.gameObject.SetActive(true);
-        Assert.DoesNotContain("Exception", Logged(() => Host.Frames(3)));
+        Assert.DoesNotContain("Exception", Logged(text => Host.Frames(3)));
         Assert.Null(vis.Current);
         Assert.True(client.PreAction.IsSet);
         client.PreAction.Reset();
@@ -503,17 +491,19 @@ public class TableTests
         return go.AddComponent<T>();
     }
 
-    /// <summary>Runs the frames with the game's log on and returns what was logged.</summary>
-    static string Logged(Action frames)
+    /// <summary>Runs with the game's log on; the run can read what is logged so far, and all of it is returned.</summary>
+    static string Logged(Action<Func<string>> run)
     {
         var log = new StringWriter();
+        var writer = TextWriter.Synchronized(log);
         var console = Console.Error;
         bool logging = Debug.unityLogger.logEnabled;
-        Console.SetError(TextWriter.Synchronized(log));
+        Console.SetError(writer);
         Debug.unityLogger.logEnabled = true;
-        try { frames(); }
+        Func<string> text = () => { lock (writer) return log.ToString(); };
+        try { run(text); }
         finally { Console.SetError(console); Debug.unityLogger.logEnabled = logging; }
-        return log.ToString();
+        return text();
     }
 
     // ---- setup, as the game does it
