@@ -21,23 +21,23 @@ public class MessengingDeviceTransmission
     {
         public string topic;
         public System.Action<string> handler;
-        public List<object> onToCalls = new List<object>();
+        public List<object> pendingMessages = new List<object>();
         private int resultCount;
         public void ApplyTo(Socket socket)
         {
             // Runs on a socket thread, so the list is written under a lock.
-            socket.On(topic, (obj) => { Debug.Log(" >>  ON '" + topic + "' : " + obj); lock (onToCalls) { onToCalls.Add(obj); resultCount++; } });
+            socket.On(topic, (obj) => { Debug.Log(" >>  ON '" + topic + "' : " + obj); lock (pendingMessages) { pendingMessages.Add(obj); resultCount++; } });
         }
         public void Update()
         {
             if (resultCount > 0)
             {
-                lock (onToCalls)
+                lock (pendingMessages)
                 {
                     // Only the newest message since the last frame is delivered; earlier ones in
                     // the same frame are dropped.
-                    handler.Invoke(onToCalls[onToCalls.Count-1].ToString());
-                    onToCalls.Clear();
+                    handler.Invoke(pendingMessages[pendingMessages.Count-1].ToString());
+                    pendingMessages.Clear();
                     resultCount = 0;
                 }
             }

@@ -72,7 +72,7 @@ public class MessengingWorkflow : MonoBehaviour
     /// Closed generic message type chosen once in Init, so JsonUtility can build the concrete
     /// payload class.
     /// </summary>
-    private Type _serverMesssageType;
+    private Type _serverMessageType;
 
     PayloadRegistry _payloadRegistry;
 
@@ -82,7 +82,7 @@ public class MessengingWorkflow : MonoBehaviour
         _decryptionKey = _client.Info.GenerateDecryptionKey();
 
         // Every "pushstate" event is routed through the same parser as emit acknowledgements.
-        _client.MessengingDevice.Core.On("pushstate", new Action<string>(OnServerMessageReceivedRaw));
+        _client.MessengingDevice.Core.On("pushstate", OnServerMessageReceivedRaw);
     }
 
     private void _UnInitWorkflowIn()
@@ -94,9 +94,9 @@ public class MessengingWorkflow : MonoBehaviour
     {
         try
         {
-            // The cast holds because _serverMesssageType is always a GambitProtocolMessageServer,
+            // The cast holds because _serverMessageType is always a GambitProtocolMessageServer,
             // which implements IGambitPayloadMessage.
-            IGambitPayloadMessage serverMessage = (IGambitPayloadMessage)UnityEngine.JsonUtility.FromJson(raw, _serverMesssageType);
+            IGambitPayloadMessage serverMessage = (IGambitPayloadMessage)UnityEngine.JsonUtility.FromJson(raw, _serverMessageType);
             this.OnServerPayloadReceived(serverMessage.GambitPayload, raw);
         }
         catch (Exception ex)
@@ -288,12 +288,12 @@ public class MessengingWorkflow : MonoBehaviour
     /// </summary>
     public void Init<TServerPayload>() where TServerPayload : GambitPayload
     {
-        if (_serverMesssageType != null)
+        if (_serverMessageType != null)
         {
             throw new InvalidOperationException();
         }
 
-        _serverMesssageType = typeof(GambitProtocolMessageServer<TServerPayload>);
+        _serverMessageType = typeof(GambitProtocolMessageServer<TServerPayload>);
         _InitWorkflowIn();
         _InitWorkflowOut();
 
@@ -305,7 +305,7 @@ public class MessengingWorkflow : MonoBehaviour
         _UnInitAutomateWorkflow();
         _UnInitWorkflowOut();
         _UnInitWorkflowIn();
-        _serverMesssageType = null;
+        _serverMessageType = null;
         _payloadRegistry = null;
 
         _client = null;
