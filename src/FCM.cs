@@ -55,9 +55,9 @@ public class FCM : MonoBehaviour {
 
     #region FCM Callbacks
 	// Token Call-back
-	private void OnTokenReceived(object sender, TokenReceivedEventArgs token) {
-        Token = token.Token;
-        Debug.Log("=== Unity FCM OnTokenReceived === \n" + "Received Registration Token: " + token.Token);
+	private void OnTokenReceived(object sender, TokenReceivedEventArgs e) {
+        Token = e.Token;
+        Debug.Log("=== Unity FCM OnTokenReceived === \n" + "Received Registration Token: " + e.Token);
     }
 	// Message Call-Back
 	private void OnMessageReceived(object sender, MessageReceivedEventArgs e) {

@@ -24,8 +24,8 @@ public static class GlobalQuery
 		// check if member exist
 		if (onlyIfNotExist)
 		{
-			Local.State.Club.Member exists = club.FindMember(memberid);
-			if (exists != null)
+			Local.State.Club.Member existing = club.FindMember(memberid);
+			if (existing != null)
 			{
 				if (error != null)
 				{

@@ -146,13 +146,13 @@ public class RESTHub : MonoBehaviour
 		{
 			// The request starts inside Create, so a job is already in flight when it enters the
 			// list.
-			Job create = new Job();
-			create.apiName = apiName;
-			create.form = form;
-			create.headers = headers;
-			create.callback = callback;
-			create.InvokeWWW();
-			return create;
+			Job job = new Job();
+			job.apiName = apiName;
+			job.form = form;
+			job.headers = headers;
+			job.callback = callback;
+			job.InvokeWWW();
+			return job;
 		}
 
 		public void Dispose()
