@@ -114,7 +114,7 @@ public class AppVersionAndMaintenanceCheck : MonoBehaviour
 			ShowDialog(LocalizationService.Get("appmaintenance_goingto", "Scheduled server maintenance happening soon at about : " + time, "time", time),
 				"Ok");
 		}
-		else if(IsMaintenancing)
+		else if(IsUnderMaintenance)
 		{
 			string text = LocalizationService.Get("appmaintenance_undergoing", "Our server is undergoing scheduled maintenance. We will be back online shortly. Sorry for the inconvinence.");
 			if(maintenanceEndTime.HasValue && maintenanceEndTime.Value > Epoch.ConvertToUnixTimestamp(System.DateTime.UtcNow))
@@ -171,8 +171,8 @@ public class AppVersionAndMaintenanceCheck : MonoBehaviour
 	public bool IsDeprecating { get; private set; }
 	public bool NewerAvailable { get; private set; }
 	public bool IsGoingToMaintenance { get { return maintenanceOn && maintenanceStartTime.HasValue && maintenanceStartTime.Value > Epoch.ConvertToUnixTimestamp(System.DateTime.UtcNow); } }
-	public bool IsMaintenancing { get { return maintenanceOn && !IsGoingToMaintenance; } }
-	public bool IsValidToLaunch { get { return FirstChecked && !IsDeprecated && !IsMaintenancing; } }
+	public bool IsUnderMaintenance { get { return maintenanceOn && !IsGoingToMaintenance; } }
+	public bool IsValidToLaunch { get { return FirstChecked && !IsDeprecated && !IsUnderMaintenance; } }
 
 	public string LastWarningMessage { get; private set; }
 
@@ -180,7 +180,7 @@ public class AppVersionAndMaintenanceCheck : MonoBehaviour
 	private int currentWarnTarget_second = -1;
 	private void InitWarn()
 	{
-		if(IsMaintenancing)
+		if(IsUnderMaintenance)
 		{
 			currentWarnTarget_second = -1; // no need for this check
 			App.Restart();

@@ -55,7 +55,7 @@ public class LaunchScene : MonoBehaviour
 			this.launchSceneUI.loading_Text.gameObject.SetActive(false);
 		}
 		// Retry is offered only during maintenance.
-		this.launchSceneUI.retry_Button.SetActive(check.IsMaintenancing);
+		this.launchSceneUI.retry_Button.SetActive(check.IsUnderMaintenance);
 	}
 
 	public void Retry()

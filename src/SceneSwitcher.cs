@@ -124,14 +124,14 @@ public class SceneSwitcher : MonoBehaviour
             SceneManager.LoadScene(sceneName, LoadSceneMode.Single);
         }
     }
-    void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
+    void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
     {
         // Making the loaded scene active keeps CurrentScene and the next Switch's outgoing scene
         // pointing at it.
-        SceneManager.SetActiveScene(arg0);
+        SceneManager.SetActiveScene(scene);
         ConfigurableScene cscene = null;
         // Only the first root object with a ConfigurableScene gets the config.
-        foreach (var item in arg0.GetRootGameObjects())
+        foreach (var item in scene.GetRootGameObjects())
         {
             var sComp = item.GetComponent<ConfigurableScene>();
             if (sComp != null)
@@ -142,11 +142,11 @@ public class SceneSwitcher : MonoBehaviour
         }
         if (configNextLoadedScene != null && cscene == null)
         {
-            Debug.LogWarning("There should be a ConfigurableScene in the root game objects of " + arg0.name + " scene to apply config");
+            Debug.LogWarning("There should be a ConfigurableScene in the root game objects of " + scene.name + " scene to apply config");
         }
         if (cscene != null && configNextLoadedScene == null)
         {
-            Debug.LogWarning(arg0.name + " scene is expected to have configuration of type " + cscene.ConfigType + " provided because a ConfigurableScene component is founded, Do you for get to supply config?");
+            Debug.LogWarning(scene.name + " scene is expected to have configuration of type " + cscene.ConfigType + " provided because a ConfigurableScene component is founded, Do you for get to supply config?");
         }
 
         if (cscene != null)
@@ -158,7 +158,7 @@ public class SceneSwitcher : MonoBehaviour
             // config with no DefaultConfig is still passed to Config.
             if (config != null && config.GetType() != cscene.ConfigType)
             {
-                Debug.LogError(arg0.name + " scene config must be type " + cscene.ConfigType + ", instead it is " + config.GetType() );
+                Debug.LogError(scene.name + " scene config must be type " + cscene.ConfigType + ", instead it is " + config.GetType() );
             }
             else
             {
@@ -173,12 +173,12 @@ public class SceneSwitcher : MonoBehaviour
         }
     }
 
-    private void SceneManager_sceneUnloaded(Scene arg0)
+    private void SceneManager_sceneUnloaded(Scene scene)
     {
-        lastUnloadedScene = arg0.name;
+        lastUnloadedScene = scene.name;
         // Only the unload of the scene recorded by Switch makes the switcher ready again. Other
         // unloads just update lastUnloadedScene.
-        if (arg0.name == previousSceneToUnload)
+        if (scene.name == previousSceneToUnload)
         {
             previousSceneToUnload = null;
             isReady = true;
