@@ -25,20 +25,18 @@ public class DevGameSim_DevAction : MonoBehaviour
   {
     if (_takeAction != null)
     {
-      var param1value = Param1.text;
-      object obj1 = param1value;
+      object param1Value = Param1.text;
       if (_devAction.parameters != null && _devAction.parameters.Length >= 1 && 
           _devAction.parameters[0].type == "integer")
       {
         int parseResult = -1;
-        bool cannotParsed = !int.TryParse(Param1.text, out parseResult);
-        if (cannotParsed)
+        if (!int.TryParse(Param1.text, out parseResult))
         {
           return;
         }
-        obj1 = parseResult;
+        param1Value = parseResult;
       }
-      _takeAction(_devAction, obj1);
+      _takeAction(_devAction, param1Value);
       _takeAction = null;
     }
   }
