@@ -110,7 +110,7 @@ public abstract class GambitPayload
     /// timePassed is seconds since the start line, e.g. start 100 and time 103.5 give 3.5; -1 means
     /// not the turn.
     /// </summary>
-    public bool IsSelfTurn(GambitTimer timer, out float timePassed) { bool result = IsSelfTurn(timer); if (result) { timePassed = (float)(timer.current_time - self_startline); return true; } timePassed = -1; return false; }
+    public bool IsSelfTurn(GambitTimer timer, out float timePassed) { if (IsSelfTurn(timer)) { timePassed = (float)(timer.current_time - self_startline); return true; } timePassed = -1; return false; }
 
     /// <summary>
     /// Casts both snapshots to T, so the registry must only hold payloads of type T or the cast
