@@ -19,16 +19,13 @@ public class LoginScene : MonoBehaviour
 		if (lstate != null && lstate.user != null) {
 
             // direct goto menu
-            _Me(lstate.user.access_token);
+            LoginWithAccessToken(lstate.user.access_token);
 		}
         else
         {
-            int num = PlayerPrefs.GetInt("Login_First_Time");
-            if (num == 0)
+            if (PlayerPrefs.GetInt("Login_First_Time") == 0)
             {
-                string message;
-                message = LocalizationService.Get("login_scene_firsttime", "Please signup to ensure your data is safe. You can use your account to play Poker Papa on any mobile device at anytime.", null);
-                AppDialog.Ok(message);
+                AppDialog.Ok(LocalizationService.Get("login_scene_firsttime", "Please signup to ensure your data is safe. You can use your account to play Poker Papa on any mobile device at anytime.", null));
             }
         }
 	}
@@ -44,7 +41,7 @@ public class LoginScene : MonoBehaviour
     }
 
     // login with access token
-    void _Me(string access_token)
+    void LoginWithAccessToken(string access_token)
     {
         LoadingUI.LocalizedShow("loginscene_loggingin", "Logging in...");
         API999K.Me(
@@ -248,8 +245,7 @@ public class LoginScene : MonoBehaviour
         if (FB.IsLoggedIn)
         {
             // AccessToken class will have session details
-            var aToken = Facebook.Unity.AccessToken.CurrentAccessToken;
-            string token_string = aToken.TokenString;
+            string token_string = Facebook.Unity.AccessToken.CurrentAccessToken.TokenString;
             FB.API("/me?fields=id,name,email", HttpMethod.GET, meResult => FacebookBasicInfosHandleResult(meResult, token_string));
         }
         else

@@ -143,9 +143,7 @@ public class LoginUI : MonoBehaviour
         }
         else
         {
-            string message;
-            message = "Please try again.";
-            AppDialog.Ok(message);
+            AppDialog.Ok("Please try again.");
         }
     }
     public void ButtonClicked_Confirm_PasswordRecovery()
