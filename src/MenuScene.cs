@@ -34,23 +34,22 @@ public class MenuScene : ConfigurableScene
 
 	public MenuSceneUI menuSceneUI;
 	public Backer backer;
-    public bool CLUB_CREATE_DISABLE { get; private set; }
+    public bool IsClubCreateDisabled { get; private set; }
 
 
     void Awake()
     {
         // Disable club create button
-        var version = "0.0.0";
-        version = RemoteSettings.GetString("club-create-disable-android-version");
+        var version = RemoteSettings.GetString("club-create-disable-android-version");
         try
         {
             var server_version = new Version(version);
             var compare = App.VERSION.CompareTo(server_version);
             {
-                CLUB_CREATE_DISABLE = compare < 0;
+                IsClubCreateDisabled = compare < 0;
             }
         }
-        catch { CLUB_CREATE_DISABLE = true; }
+        catch { IsClubCreateDisabled = true; }
 
         Local.OnChange += this.Local_OnChange;
     }
@@ -124,7 +123,7 @@ public class MenuScene : ConfigurableScene
 	public void CreateClub()
 	{
 
-        if (CLUB_CREATE_DISABLE)
+        if (IsClubCreateDisabled)
         {
             AppDialog.Ok(LocalizationService.Get("global_createclub_disable", "Self create club feature is coming soon"));
             return;

@@ -137,7 +137,7 @@ public class MenuSceneUI_ShopTab : MonoBehaviour, MenuSceneUI.ISubUI
     /// <summary>
     /// Remembers the last requested view so the IAP init handler can show it again.
     /// </summary>
-    private ProductInfo.Strategy CURRENT_VIEW = ProductInfo.Strategy.iap_to_diamond;
+    private ProductInfo.Strategy currentView = ProductInfo.Strategy.iap_to_diamond;
 
     private void Awake()
     {
@@ -180,7 +180,7 @@ public class MenuSceneUI_ShopTab : MonoBehaviour, MenuSceneUI.ISubUI
         // empty.
         if (isInitialized)
         {
-            ShowProducts(CURRENT_VIEW);
+            ShowProducts(currentView);
 
             if (Local.Cache != null)
             {
@@ -346,7 +346,7 @@ public class MenuSceneUI_ShopTab : MonoBehaviour, MenuSceneUI.ISubUI
         if (IAP.Instance.IsFailedToInitialized && !IAP.Instance.IsInitializing)
         {
             // After a failed init with no attempt running, this restarts init. The diamond view
-            // then returns without switching view or recording CURRENT_VIEW, so on success the
+            // then returns without switching view or recording currentView, so on success the
             // handler shows the previously remembered view; the items view needs no store.
             IAP.Instance.Initialize();
             if (productType == ProductInfo.Strategy.iap_to_diamond)
@@ -384,7 +384,7 @@ public class MenuSceneUI_ShopTab : MonoBehaviour, MenuSceneUI.ISubUI
 
         // Recorded even while the loading panel is up, so the init handler can open this view
         // later.
-        CURRENT_VIEW = productType;
+        currentView = productType;
     }
 
     #region BottomTab button events
