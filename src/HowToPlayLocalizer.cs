@@ -22,12 +22,12 @@ public class HowToPlayLocalizer : MonoBehaviour
     {
 
         // If the current code is neither "th" nor "en", the English content is shown.
-        bool enabled = false;
+        bool shown = false;
         foreach (var item in langMap)
         {
             if (item.Key == LocalizationService.CurrentLanguageCode)
             {
-                enabled = true;
+                shown = true;
                 item.Value.SetActive(true);
             }
             else
@@ -35,7 +35,7 @@ public class HowToPlayLocalizer : MonoBehaviour
                 item.Value.SetActive(false);
             }
         }
-        if (!enabled)
+        if (!shown)
         {
             eng.gameObject.SetActive(true);
         }
