@@ -41,7 +41,7 @@ public class CardDisplayArtwork : MonoBehaviour
 		{
 			sprite = K[suitIndex];
 		}
-		else if (cardText == "A" && suitIndex == 3)
+		else if (cardText == "A" && suitIndex == Suit.SPADE)
 		{
 			sprite = A;
 		}

@@ -32,10 +32,10 @@ public class CardDisplaySuit : MonoBehaviour
 	{
 		switch (suitIndex)
 		{
-			case 2: return heart_sprite;
-			case 1: return diamond_sprite;
-			case 0: return club_sprite;
-			case 3: return spade_sprite;
+			case Suit.HEART: return heart_sprite;
+			case Suit.DIAMOND: return diamond_sprite;
+			case Suit.CLUB: return club_sprite;
+			case Suit.SPADE: return spade_sprite;
 		}
 		// Unknown suit indexes return null, which hides the icon.
 		return null;

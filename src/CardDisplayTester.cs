@@ -107,10 +107,10 @@ public class CardDisplayTester : MonoBehaviour
     {
         switch (suitIndex)
         {
-            case 0: return club_sprite;
-            case 1: return diamond_sprite;
-            case 2: return heart_sprite;
-            case 3: return spade_sprite;
+            case Suit.CLUB: return club_sprite;
+            case Suit.DIAMOND: return diamond_sprite;
+            case Suit.HEART: return heart_sprite;
+            case Suit.SPADE: return spade_sprite;
             default : return null;
         }
     }
