@@ -92,7 +92,7 @@ public class ChairsUI : MonoBehaviour {
         {
             for (int i = _chairsCount; i < computersLength; i++)
             {
-                ChairUI chair = (ChairUI) Instantiate(chairTemplate, gameObject.transform);
+                ChairUI chair = Instantiate(chairTemplate, gameObject.transform);
                 chair.Slot = i;
                 chair.name = "Chair " + i;
                 chair.gameObject.SetActive(true);

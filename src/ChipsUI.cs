@@ -66,7 +66,7 @@ public class ChipsUI : MonoBehaviour
     void UpdatePosition(NineKPayload payload)
     {
         /* REPOSITION CHIP UI */
-        float pos = (float)this.chairUI.VirtualSlot / (float)payload.gs.comp.Length;
+        float pos = this.chairUI.VirtualSlot / payload.gs.comp.Length;
         // The root rotates to the seat's angle while the box and moving chip are counter-rotated
         // so they stay upright.
         gameObject.transform.localRotation = Quaternion.Euler(0, 0, -360f * pos);

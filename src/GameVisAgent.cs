@@ -42,7 +42,7 @@ public class GameVisAgent : MonoBehaviour {
                 _gameVisController = null;
             }
 
-            _gameVisController = GameObject.Instantiate(loadingVisPrefab) as GambitVisualController;
+            _gameVisController = GameObject.Instantiate(loadingVisPrefab);
             _gameVisController.transform.SetParent(this.gameObject.transform, false);
 
             _gameVisController._Init(this, _gambitClient);

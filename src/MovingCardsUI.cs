@@ -131,7 +131,7 @@ public class MovingCardsUI : MonoBehaviour
                 reveal_ri = payload.ri;
                 reveal_camo = player.camo;
                 // The revealer is created hidden; it is shown when the last dealt card lands.
-                cardsRevealer = (CardsRevealer)GameObject.Instantiate(cardsRevealerPrefab, this.cardsRevealerRoot.transform, false);
+                cardsRevealer = GameObject.Instantiate(cardsRevealerPrefab, this.cardsRevealerRoot.transform, false);
                 cardsRevealer.SetCards(player.cards);
                 cardsRevealer.gameObject.SetActive(false);
             }

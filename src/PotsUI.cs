@@ -54,7 +54,7 @@ public class PotsUI : MonoBehaviour {
 		// The pool only grows; entries beyond the current smp length are hidden below.
 		for (int i = pots_ui.Count; i < payload.gs.smp.Length; i++)
 		{
-			PotUI potUI = (PotUI) Instantiate(pot_template, pots_content_root.transform);
+			PotUI potUI = Instantiate(pot_template, pots_content_root.transform);
 			pots_ui.Add(potUI);
 		}
 
