@@ -52,8 +52,7 @@ public class ProfileUI : MonoBehaviour
         round_animator = new InLineAnim<ProfileUI>();
         // Earn count-up starts at 1.8 s, after dealing, and lasts 0.2 s.
         const float dealPeriod = 1.2f + 0.6f;
-        float event_point = dealPeriod;
-        earn_anim = round_animator.AddCommand(this, event_point, event_point + 0.2f, EarnChipAnimation);
+        earn_anim = round_animator.AddCommand(this, dealPeriod, dealPeriod + 0.2f, EarnChipAnimation);
     }
 
     List<string> statusTexts = new List<string>();

@@ -78,10 +78,9 @@ public class TimerUI : MonoBehaviour
         {
             int durationTime = _animating_deadline - _animating_startline;
             double indicationTime = _control.GambitClient.Timer.current_time - _animating_startline;
-            double durationTimeMinusSpeedup = indicationTime;
             // The bar fills FAKE_SPEEDUP seconds early. For example, with sl=100 and dl=130 the
             // duration is 30, so it is full at 25 seconds elapsed (time 125).
-            float progress = Mathf.Clamp01((float) (durationTimeMinusSpeedup / (durationTime - FAKE_SPEEDUP)));
+            float progress = Mathf.Clamp01((float) (indicationTime / (durationTime - FAKE_SPEEDUP)));
             progressLine.fillAmount = progress;
             progressOverlay.fillAmount = progress;
 			glareRoot.transform.rotation = Quaternion.Euler(0, 0, -360 * progress);
