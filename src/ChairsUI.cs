@@ -63,11 +63,11 @@ public class ChairsUI : MonoBehaviour {
 		NineKPayload payload = control.Current;
 		if (payload != null && IsAnimating)
 		{
-			int computersLength = payload.gs.comp.Length;
+			int seatCount = payload.gs.comp.Length;
 			// Speed is 0.6·count slots per second, so a half turn (count/2 slots) takes about 0.83
 			// s whatever the chair count.
 			virtualSlotShift_Animating = Mathf.MoveTowards(virtualSlotShift_Animating, virtualSlotShift
-				, Time.smoothDeltaTime * computersLength * 0.6f);
+				, Time.smoothDeltaTime * seatCount * 0.6f);
 			UpdatePositions(payload);
 		}
 	}
@@ -86,11 +86,11 @@ public class ChairsUI : MonoBehaviour {
 
     public void Show(NineKPayload payload)
     {
-		int computersLength = payload.gs.comp.Length;
+		int seatCount = payload.gs.comp.Length;
 
-        if (_chairsCount != computersLength)
+        if (_chairsCount != seatCount)
         {
-            for (int i = _chairsCount; i < computersLength; i++)
+            for (int i = _chairsCount; i < seatCount; i++)
             {
                 ChairUI chair = Instantiate(chairTemplate, gameObject.transform);
                 chair.Slot = i;
@@ -99,7 +99,7 @@ public class ChairsUI : MonoBehaviour {
                 _chairs.Add(chair);
             }
 			chairTemplate.gameObject.SetActive(false);
-            _chairsCount = computersLength;
+            _chairsCount = seatCount;
         }
 
 		UpdateSlotShift(payload);
@@ -114,7 +114,7 @@ public class ChairsUI : MonoBehaviour {
 
 	void UpdateSlotShift(NineKPayload payload)
 	{
-		int computersLength = payload.gs.comp.Length;
+		int seatCount = payload.gs.comp.Length;
 
 		int? currentSlot = null;
 		if (payload.gs.IsCompetitor(payload.SelfPlayerID, false))
@@ -137,15 +137,15 @@ public class ChairsUI : MonoBehaviour {
 			float deltaSlot = virtualSlotShift - virtualSlotShift_Animating;
 			if (deltaSlot < 0)
 			{
-				deltaSlot = computersLength + deltaSlot;
+				deltaSlot = seatCount + deltaSlot;
 			}
 
-			if (deltaSlot < computersLength / 2f)
+			if (deltaSlot < seatCount / 2f)
 			{
 				virtualSlotShift_Animating = virtualSlotShift - deltaSlot;
 			} else
 			{
-				virtualSlotShift_Animating = virtualSlotShift + (computersLength - deltaSlot);
+				virtualSlotShift_Animating = virtualSlotShift + (seatCount - deltaSlot);
 			}
 		}
 
@@ -160,7 +160,7 @@ public class ChairsUI : MonoBehaviour {
 
 	void UpdatePositions(NineKPayload payload)
 	{
-		int computersLength = payload.gs.comp.Length;
+		int seatCount = payload.gs.comp.Length;
 		for (int i = 0; i < _chairs.Count; i++)
 		{
 			// The while loop lifts negative values and % folds values of count or more, so the
@@ -168,11 +168,11 @@ public class ChairsUI : MonoBehaviour {
 			float virtualSlot = i - virtualSlotShift_Animating;
 			while (virtualSlot < 0)
 			{
-				virtualSlot = computersLength + virtualSlot;
+				virtualSlot = seatCount + virtualSlot;
 			}
-			virtualSlot %= computersLength;
+			virtualSlot %= seatCount;
 
-			Vector2 point = GetPoint(virtualSlot / computersLength);
+			Vector2 point = GetPoint(virtualSlot / seatCount);
 			_chairs[i].gameObject.transform.localPosition = point;
 			_chairs[i].VirtualSlot = virtualSlot;
 		}

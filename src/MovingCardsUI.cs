@@ -93,11 +93,11 @@ public class MovingCardsUI : MonoBehaviour
 
         // Delay grows with this seat's place in the drawing order, 0.1 s per step.
         var orderCount = payload.gs.DrawingCardOrder(player);
-        var removedCount = payload.gs.NonFoldCompetitorsCount;
+        var nonFoldCount = payload.gs.NonFoldCompetitorsCount;
         this._animating_bias0 = orderCount * 0.1f;
         // The second card waits for a full pass of the first card across all non-folded players,
         // e.g. order 2 with 4 players gives 0.6 s.
-        this._animating_bias1 = (orderCount + removedCount) * 0.1f;
+        this._animating_bias1 = (orderCount + nonFoldCount) * 0.1f;
         this._animating_bias2 = orderCount * 0.1f;
 
         this.gameObject.SetActive(true);

@@ -110,8 +110,8 @@ public class TableSwitchItem : MonoBehaviour
         {
             return;
         }
-        var gameState = client.MessengingDevice.ServerPayload;
-        if(gameState == null || gameState.SelfPlayerBase == null)
+        var payload = client.MessengingDevice.ServerPayload;
+        if(payload == null || payload.SelfPlayerBase == null)
         {
             return;
         }
@@ -119,7 +119,7 @@ public class TableSwitchItem : MonoBehaviour
         float percentage;
         // Polled every frame because the timer runs continuously. The fill drops to 0 when no
         // timer animation is active.
-        if (gameState.SelfPlayerBase.GetTimerAnimation(client.Timer, out percentage))
+        if (payload.SelfPlayerBase.GetTimerAnimation(client.Timer, out percentage))
         {
             fillTimer.fillAmount = percentage;
         }

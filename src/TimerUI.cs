@@ -77,10 +77,10 @@ public class TimerUI : MonoBehaviour
         if (_animating)
         {
             int durationTime = _animating_deadline - _animating_startline;
-            double indicationTime = _control.GambitClient.Timer.current_time - _animating_startline;
+            double elapsedTime = _control.GambitClient.Timer.current_time - _animating_startline;
             // The bar fills FAKE_SPEEDUP seconds early. For example, with sl=100 and dl=130 the
             // duration is 30, so it is full at 25 seconds elapsed (time 125).
-            float progress = Mathf.Clamp01((float) (indicationTime / (durationTime - FAKE_SPEEDUP)));
+            float progress = Mathf.Clamp01((float) (elapsedTime / (durationTime - FAKE_SPEEDUP)));
             progressLine.fillAmount = progress;
             progressOverlay.fillAmount = progress;
 			glareRoot.transform.rotation = Quaternion.Euler(0, 0, -360 * progress);
@@ -89,8 +89,8 @@ public class TimerUI : MonoBehaviour
 			glare.transform.localScale = new Vector3(glarescale, glarescale, 1);
             // Seconds left until the real deadline, not the sped-up one. The sound fires at 9 or
             // less.
-            double exp = durationTime - indicationTime;
-            if (exp <= PRE_WARNING_SOUND)
+            double timeLeft = durationTime - elapsedTime;
+            if (timeLeft <= PRE_WARNING_SOUND)
             {
                 NineKPayload.NineKPlayer player = _control.Current.gs.comp[chair.Slot];
                 // Keying on the turn's start line makes the sound play once per turn, not on every
