@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 public class GameScene : ConfigurableScene {
-    GambitClientInfo configCall_GambitClientInfo;
+    GambitClientInfo clientInfo;
 	public GameVisAgent gameVisAgent;
 	public GambitClient gambitClient;
 
@@ -18,7 +18,7 @@ public class GameScene : ConfigurableScene {
 
     public override void Config(object config) {
         // Cast fails unless the config is a GambitClientInfo.
-        this.configCall_GambitClientInfo = (GambitClientInfo)config;
+        this.clientInfo = (GambitClientInfo)config;
     }
 
     void Awake () {
@@ -67,7 +67,7 @@ public class GameScene : ConfigurableScene {
 		}
 
 		try {
-			gambitClient = GambitEngine.Instance.GetOrCreateClient(this.configCall_GambitClientInfo);
+			gambitClient = GambitEngine.Instance.GetOrCreateClient(this.clientInfo);
 			// Set before the checks, so a failure goes through Back and there is no retry each
 			// frame.
 			clientCreated = true;
@@ -97,14 +97,14 @@ public class GameScene : ConfigurableScene {
 			if (gambitClient == null || gambitClient.IsKilled)
 				return false;
 			
-			Local.State.Club v_club = Local.Cache.FindClub(gambitClient.Info.club_id);
-			if (v_club == null)
+			Local.State.Club club = Local.Cache.FindClub(gambitClient.Info.club_id);
+			if (club == null)
 				return false;
 			
 			// Membership is checked only when the member list is loaded.
-			if (v_club.members != null) {
-				Local.State.Club.Member v_member = v_club.FindMember(Local.Cache.user.id);
-				if (v_member == null)
+			if (club.members != null) {
+				Local.State.Club.Member member = club.FindMember(Local.Cache.user.id);
+				if (member == null)
 					return false;
 			}
 			

@@ -22,9 +22,9 @@ public class HandUI : MonoBehaviour
         this._onClick = onClick;
 
         var cards = history_data.c;
-        var ca_mo = history_data.camo;
+        var cardAmount = history_data.camo;
         // camo sets how many card slots to show; slots beyond the known cards show the card back.
-        for (int i = 0; i < ca_mo; i++)
+        for (int i = 0; i < cardAmount; i++)
         {
             if (i >= cards_image.Length)
             {
@@ -44,7 +44,7 @@ public class HandUI : MonoBehaviour
             }
         }
         // Hides leftover slots; when camo is larger than the image array this loop does nothing.
-        for (int i = ca_mo; i < cards_image.Length; i++)
+        for (int i = cardAmount; i < cards_image.Length; i++)
         {
             this.cards_image[i].gameObject.SetActive(false);
         }
@@ -52,13 +52,13 @@ public class HandUI : MonoBehaviour
 
         // Rounded for display; for example 12.6 shows "+13", and negative values keep their own
         // minus sign.
-        int wla = Mathf.RoundToInt(history_data.wlam);
-        string wla_t = wla.ToString();
-        if (wla > 0) { wla_t = "+" + wla; }
-        this.winloss_text.text = wla_t;
+        int amount = Mathf.RoundToInt(history_data.wlam);
+        string amountText = amount.ToString();
+        if (amount > 0) { amountText = "+" + amount; }
+        this.winloss_text.text = amountText;
 
-        if (wla > 0) { this.winloss_text.color = Color.green; }
-        else if (wla < 0) { this.winloss_text.color = Color.red; }
+        if (amount > 0) { this.winloss_text.color = Color.green; }
+        else if (amount < 0) { this.winloss_text.color = Color.red; }
         else { this.winloss_text.color = Color.white; }
 
         var metaInfo = client.PlayerMetaService.Get(history_data.id);
