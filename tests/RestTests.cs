@@ -306,7 +306,7 @@ public partial class RestTests
         Assert.Equal("ct", Cached(club.id).avatar_source);
         Assert.False(string.IsNullOrEmpty(Cached(club.id).avatar_custom_id));
 
-        // M7: the edit reaches the server; the avatar upload after it finds no server.
+        // the edit reaches the server; the avatar upload after it finds no server.
         bool done = false;
         scene.EditClub("Renamed again", "Bye", "AQID", r => done = true, e => Assert.Fail("edit failed"));
         RESTHub.EndPoint = DeadEndPoint();
