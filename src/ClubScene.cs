@@ -83,18 +83,18 @@ public class ClubScene : ConfigurableScene
 		{
 			if (this.View == ClubView.NonAdmin)
 			{
-				Local.State.Club.Member z = club.FindMember(Local.Cache.user.id);
-				if (z != null)
-					return z.chip;
+				Local.State.Club.Member member = club.FindMember(Local.Cache.user.id);
+				if (member != null)
+					return member.chip;
 				else
 					return 0;
 			}
 			else if (this.View == ClubView.Admin)
 				return club.chip;
 			else if (this.View == ClubView.Agent) {
-				Local.State.Club.Member z = club.FindMember(Local.Cache.user.id);
-				if (z != null && z.level == 4) {
-					return z.club_chip;
+				Local.State.Club.Member member = club.FindMember(Local.Cache.user.id);
+				if (member != null && member.level == 4) {
+					return member.club_chip;
 				}
 				return 0;
 			}

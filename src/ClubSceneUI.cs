@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 public partial class ClubSceneUI : MonoBehaviour
 {
-    private List<ISubUI> subUi;
+    private List<ISubUI> subUis;
     private List<IDialog> dialogs;
 
     [Header("References")]
@@ -14,12 +14,12 @@ public partial class ClubSceneUI : MonoBehaviour
 
     private void Awake()
     {
-        subUi   = new List<ISubUI>();
+        subUis  = new List<ISubUI>();
         dialogs = new List<IDialog>();
 
         // Passing true includes inactive children, so sub-UIs and dialogs that start hidden are
         // still collected.
-        GetComponentsInChildren(true, subUi);
+        GetComponentsInChildren(true, subUis);
         GetComponentsInChildren(true, dialogs);
     }
 
@@ -48,7 +48,7 @@ public partial class ClubSceneUI : MonoBehaviour
             dynamicLayout.Apply("agent");
         }
 
-        foreach (var subUi in subUi)
+        foreach (var subUi in subUis)
         {
             subUi.Invalidate();
         }
