@@ -162,7 +162,7 @@ public class ClubSceneUI_AgentDialog : ClubSceneUI.SubUI, ClubSceneUI.IDialog, C
     public ClubSceneUI_MemberItem CreateAndAppendMemberItem(Local.State.Club.Member member)
     {
         // Clones start active under the content root and drop the template tag.
-        var item = Instantiate(memberItem_template, membersScrollView_contentRoot.transform, false); ;
+        var item = Instantiate(memberItem_template, membersScrollView_contentRoot.transform, false);
         item.gameObject.SetActive(true);
         item.gameObject.tag = "Untagged";
 

@@ -43,13 +43,13 @@ public class ClubSceneUI_AgentTradeDialog : MonoBehaviour
         {
             // SendOut shows the club's chips as the source of the transfer; ClaimBack shows the
             // agent's.
-            header_Text.text = LocalizationService.Get("clubscene_counter_sendout", "Send Out", (IEnumerable<KeyValuePair<string, string>>)null);
+            header_Text.text = LocalizationService.Get("clubscene_counter_sendout", "Send Out");
             hint_Text.text = LocalizationService.Get("clubscene_counter_hintsendout", "Club: ", "chips", string.Empty);
             chip_Text.text = clubScene.club.chip.ToString();
         }
         else if (view == View.ClaimBack)
         {
-            header_Text.text = LocalizationService.Get("clubscene_counter_claimback", "Claim Back", (IEnumerable<KeyValuePair<string, string>>)null);
+            header_Text.text = LocalizationService.Get("clubscene_counter_claimback", "Claim Back");
             hint_Text.text = LocalizationService.Get("clubscene_counter_hintclaimback", agent_name + ": ", "name", agent_name, "chips", string.Empty);
             chip_Text.text = agent_club_chip.ToString();
         }

@@ -50,7 +50,7 @@ public class ClubSceneUI_ClubEditDialog : ClubSceneUI.SubUI, ClubSceneUI.IDialog
 
     public void ButtonClicked_Image()
     {
-        var browseResult = PhotoPicker.instance.Open(
+        PhotoPicker.instance.Open(
             ref tempBrowsedTexture_Base64,
             imagePick =>
             {

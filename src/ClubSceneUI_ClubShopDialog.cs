@@ -142,8 +142,7 @@ public class ClubSceneUI_ClubShopDialog : ClubSceneUI.SubUI, ClubSceneUI.IDialog
     /// </summary>
     int ComputeOutputChip(int diamond)
     {
-        int i = diamond / ConversionDiamonds;
-        return ConversionChips * i;
+        return ConversionChips * (diamond / ConversionDiamonds);
     }
 
     public void Confirm()

@@ -206,8 +206,8 @@ public class ClubSceneUI_CounterDialog : ClubSceneUI.SubUI, ClubSceneUI.IDialog
         if (loadingQueue == null)
         {
             loadingQueue = new LoadingQueue(membersScrollView_contentRoot,
-				new LoadingQueue.CreateAndAppendMemberItem(CreateAndAppendMemberItem),
-				new LoadingQueue.CreateAndAppendTradeRecordItem(CreateTradeRecordItem));
+				CreateAndAppendMemberItem,
+				CreateTradeRecordItem);
         }
 
         this.chips_text.text = clubScene.AbstractClubChips.ToString();

@@ -68,8 +68,7 @@ public class ClubScene_MemberSortingHelper
 			value = member.stat.hand;
 			break;
 		case ClubSceneUI_MemberItem.Sort.Winnings:
-			int i = (int)member.stat.GetSumWinlossAmount();
-			value = (double)i;
+			value = (int)member.stat.GetSumWinlossAmount();
 			break;
 		default:
 			value = 0;
