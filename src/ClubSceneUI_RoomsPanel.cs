@@ -134,17 +134,17 @@ public class ClubSceneUI_RoomsPanel : ClubSceneUI.SubUI, ClubSceneUI.ISubUI {
 
     void SortRoomItems() {
         ClubSceneUI_RoomItem[] items = this.roomsScrollView_itemsRoot.GetComponentsInChildren<ClubSceneUI_RoomItem>();
-        List<ClubSceneUI_RoomItem> items2 = new List<ClubSceneUI_RoomItem>();
+        List<ClubSceneUI_RoomItem> roomItems = new List<ClubSceneUI_RoomItem>();
         foreach (ClubSceneUI_RoomItem item in items) {
             if (item == createRoomButton || item == roomTemplate)
                 continue;
-            items2.Add(item);
+            roomItems.Add(item);
         }
-        items2.Sort(TableSortingLogic);
-        for (int i = 0; i < items2.Count; ++i) {
+        roomItems.Sort(TableSortingLogic);
+        for (int i = 0; i < roomItems.Count; ++i) {
             // Two slots come first in the list, so rooms start at sibling index 2.
-            items2[i].transform.SetSiblingIndex(2 + i);
-            items2[i].SetupAnimation(ref animateIndex, !lastTableIds.Contains(items2[i].table.tableid));
+            roomItems[i].transform.SetSiblingIndex(2 + i);
+            roomItems[i].SetupAnimation(ref animateIndex, !lastTableIds.Contains(roomItems[i].table.tableid));
         }
     }
 

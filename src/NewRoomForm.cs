@@ -18,7 +18,7 @@ public class ClubSceneUI_NewRoomForm : MonoBehaviour
 	private static readonly float[] caps = new float[] { 10f, 9f, 8f, 7f, 6f, 5f, 4f, 3f, 2f, 1f, 0.5f };
 	private static readonly float defaultCap = 3;
 	private static readonly float[] timeLimits = new float[] { 0.5f, 1f, 2f,3f, 5f, 8f, 12f };
-	private struct Bli
+	private struct Blind
 	{
 		public int small;
 		public int big;
@@ -26,24 +26,24 @@ public class ClubSceneUI_NewRoomForm : MonoBehaviour
 		/// One-argument form makes big twice small, e.g. 5 gives 10; the table below uses equal
 		/// small and big.
 		/// </summary>
-		public static Bli nd(int small) => new Bli() { small = small, big = small * 2 };
-		public static Bli nd(int small, int big) => new Bli() { small = small, big = big };
+		public static Blind Of(int small) => new Blind() { small = small, big = small * 2 };
+		public static Blind Of(int small, int big) => new Blind() { small = small, big = big };
 	}
-	private static readonly Bli[] blinds = new Bli[]
+	private static readonly Blind[] blinds = new Blind[]
 	{
-		Bli.nd(1, 1),
-		Bli.nd(3, 3),
-		Bli.nd(5, 5),
-		Bli.nd(10, 10),
-		Bli.nd(15, 15),
-		Bli.nd(20, 20),
-		Bli.nd(30, 30),
-		Bli.nd(50, 50),
-		Bli.nd(100, 100),
-		Bli.nd(200, 200),
-		Bli.nd(300, 300),
-		Bli.nd(500, 500),
-		Bli.nd(1000, 1000),
+		Blind.Of(1, 1),
+		Blind.Of(3, 3),
+		Blind.Of(5, 5),
+		Blind.Of(10, 10),
+		Blind.Of(15, 15),
+		Blind.Of(20, 20),
+		Blind.Of(30, 30),
+		Blind.Of(50, 50),
+		Blind.Of(100, 100),
+		Blind.Of(200, 200),
+		Blind.Of(300, 300),
+		Blind.Of(500, 500),
+		Blind.Of(1000, 1000),
 	};
 	/// <summary>
 	/// Buy-in steps are multiples of the small blind and depend on game type; other game types
@@ -145,24 +145,24 @@ public class ClubSceneUI_NewRoomForm : MonoBehaviour
 		{
 			Destroy(playersLimitToggles.transform.GetChild(i).gameObject);
 		}
-		foreach (var pl in playersLimits)
+		foreach (var playersLimit in playersLimits)
 		{
 			var playersLimitToggle = Instantiate(playersLimitToggle_Prefab, playersLimitToggles.transform, false);
 			playersLimitToggle.group = playersLimitToggles;
-			playersLimitToggle.PlayersLimit = pl;
-			if (pl == playersLimit_default) playersLimitToggle.isOn = true;
+			playersLimitToggle.PlayersLimit = playersLimit;
+			if (playersLimit == playersLimit_default) playersLimitToggle.isOn = true;
 		}
 		// actionTimeToggles
 		for (int i = 0; i < actionTimeToggles.transform.childCount; ++i)
 		{
 			Destroy(actionTimeToggles.transform.GetChild(i).gameObject);
 		}
-		foreach (var at in actionTimes)
+		foreach (var actionTime in actionTimes)
 		{
 			var actionTimeToggle = Instantiate(actionTimeToggle_Prefab, actionTimeToggles.transform, false);
 			actionTimeToggle.group = actionTimeToggles;
-			actionTimeToggle.ActionTime = at;
-			if (at == actionTime_default) actionTimeToggle.isOn = true;
+			actionTimeToggle.ActionTime = actionTime;
+			if (actionTime == actionTime_default) actionTimeToggle.isOn = true;
 		}
 		// blindSlider
 		blindsSlider.minValue = 0;
@@ -197,10 +197,10 @@ public class ClubSceneUI_NewRoomForm : MonoBehaviour
 		{
 			Destroy(timeLimitTexts.transform.GetChild(i).gameObject);
 		}
-		foreach (var tim in timeLimits)
+		foreach (var timeLimit in timeLimits)
 		{
 			var timeLimitText = Instantiate(timeLimitText_Prefab, timeLimitTexts.transform, false);
-			timeLimitText.TimeLimit = tim;
+			timeLimitText.TimeLimit = timeLimit;
 		}
 	}
 
