@@ -135,7 +135,7 @@ public class ClubSceneUI_MemberDialog : ClubSceneUI.SubUI, IDialog
         return count;
     }
 
-    new void OnEnable()
+    void OnEnable()
     {
         // Setting both toggles resets the tab state so each enable starts on the member list.
         memberButton.isOn = true;
