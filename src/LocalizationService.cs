@@ -70,23 +70,6 @@ public static class LocalizationService
         return text;
     }
 
-    /// <summary>
-    /// As above with the pairs as a collection (null for none). Generic so that a plain null third
-    /// argument still goes to the params overload.
-    /// </summary>
-    public static string Get<T>(string key, string defaultText, IEnumerable<KeyValuePair<string, T>> variables)
-    {
-        string text = Lookup(key, defaultText);
-        if (variables != null)
-        {
-            foreach (KeyValuePair<string, T> variable in variables)
-            {
-                text = Fill(text, variable.Key, Convert.ToString(variable.Value));
-            }
-        }
-        return text;
-    }
-
     private static string Lookup(string key, string defaultText)
     {
         string text;
